@@ -1,0 +1,15 @@
+using FlickerFusionApp.ViewModels.ManualControl;
+using Microsoft.Maui.Controls;
+
+namespace FlickerFusionApp.Pages.ManualControlPage
+{
+    public partial class ManualControlPage : NoNavigationContentPageHandleBackPress
+    {
+        public ManualControlPage()
+        {
+            // Builds the XAML layout, whose bindings resolve against the page's BindingContext.
+            InitializeComponent();
+
+        }
+    }
+}

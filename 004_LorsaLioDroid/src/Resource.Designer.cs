@@ -1,0 +1,6 @@
+namespace LorsaLio.Droid
+{
+    public class Resource : _Microsoft.Android.Resource.Designer.Resource
+    {
+    }
+}
