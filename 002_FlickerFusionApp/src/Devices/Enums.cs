@@ -15,6 +15,23 @@ public enum ButtonPressEnum
     FlickerOrDecrease
 }
 
+/// <summary>
+/// Message ids of the flicker fusion device (one byte at frame index 4). The device firmware
+/// (and its stand-in) use the same values.
+/// </summary>
+public enum DevComPassMessages
+{
+    ResetDevice = 0x01,
+    StartFlash = 0x02,
+    ChangeFrequency = 0x03,
+    StopFlash = 0x04,
+    StartFlickerTask = 0x05,
+    StartFusionTask = 0x06,
+    TargetUpdate = 0x10,
+    ButtonPress = 0x11,
+    TimeOut = 0x12
+}
+
 public enum DeviceTypes
 {
     FlickerFusion,
