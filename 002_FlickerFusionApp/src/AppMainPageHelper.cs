@@ -1,7 +1,6 @@
 #region Prefix
 
 using LorsaLio.AppStructure;
-using LorsaLio.Helpers;
 
 #endregion
 
@@ -35,6 +34,25 @@ public class AppMainPageHelper
     {
         // Register pages, needed for ViewFactory to work.
         ViewFactory.RegisterPage<Pages.ManageSubjectsPage.ManageSubjectsPage, Pages.ManageSubjectsPage.ManageSubjectsViewModel>();
+        ViewFactory.RegisterPage<Pages.SubjectPage.SubjectPage, Pages.SubjectPage.SubjectViewModel>();
+        ViewFactory.RegisterPage<Pages.SubjectResultsPage.SubjectResultsPage, Pages.SubjectResultsPage.SubjectResultsViewModel>();
+        ViewFactory.RegisterPage<Pages.TaskSetupPage.TaskSetupPage, Pages.TaskSetupPage.TaskSetupViewModel>();
+        ViewFactory.RegisterPage<Pages.RunTaskPage.RunTaskPage, Pages.RunTaskPage.RunTaskViewModel>();
+        ViewFactory.RegisterPage<Pages.TaskResultPage.TaskResultPage, Pages.TaskResultPage.TaskResultViewModel>();
+        ViewFactory.RegisterPage<Pages.ManualControlPage.ManualControlPage, Pages.ManualControlPage.ManualControlViewModel>();
+        ViewFactory.RegisterPage<Pages.DeviceListPage.DeviceListPage, Devices.FlickerFusionDeviceManager>();
+        ViewFactory.RegisterPage<Pages.ContactSupportPage, LorsaLio.ContactSupport.ContactSupportViewModelException>();
+        ViewFactory.RegisterPage<Pages.ContactSupportPage, LorsaLio.ContactSupport.ContactSupportViewModelUserRequest>();
+
+        // Content views: the task editors of Task Setup and the settings shown with a run or result.
+        ViewFactory.RegisterContentView<Tasks.SimpleTask.SimpleTaskEditorContentView, Tasks.SimpleTask.SimpleTaskEditorViewModel>();
+        ViewFactory.RegisterContentView<Tasks.AutomaticTask.AutomaticTaskEditorContentView, Tasks.AutomaticTask.AutomaticTaskEditorViewModel>();
+        ViewFactory.RegisterContentView<Tasks.AdaptiveTask.AdaptiveTaskEditorContentView, Tasks.AdaptiveTask.AdaptiveTaskEditorViewModel>();
+        ViewFactory.RegisterContentView<Tasks.SelfControlTask.SelfControlTaskEditorContentView, Tasks.SelfControlTask.SelfControlTaskEditorViewModel>();
+        ViewFactory.RegisterContentView<Tasks.SimpleTask.SimpleTaskSettingsContentView, Tasks.SimpleTask.SimpleTaskSettingsViewModel>();
+        ViewFactory.RegisterContentView<Tasks.AutomaticTask.AutomaticTaskSettingsContentView, Tasks.AutomaticTask.AutomaticTaskSettingsViewModel>();
+        ViewFactory.RegisterContentView<Tasks.AdaptiveTask.AdaptiveTaskSettingsContentView, Tasks.AdaptiveTask.AdaptiveTaskSettingsViewModel>();
+        ViewFactory.RegisterContentView<Tasks.SelfControlTask.SelfControlTaskSettingsContentView, Tasks.SelfControlTask.SelfControlTaskSettingsViewModel>();
 
         // For this application initial page should be ManageSubjectsPage.
         AppMainViewModelReference = new Pages.ManageSubjectsPage.ManageSubjectsViewModel();

@@ -39,9 +39,9 @@ namespace FlickerFusionApp.Database
             }
             catch (Exception e)
             {
-                // Exceptions are rethrown only when the handler says so; otherwise startup carries
-                // on with the database as it is.
-                if (ApplicationHelpersLocal.HandleException(e))
+                // Exceptions are rethrown only when the handler does not handle them; otherwise
+                // startup carries on with the database as it is.
+                if (!ApplicationHelpersLocal.HandleException(e))
                 {
                     throw;
                 }

@@ -52,7 +52,7 @@ namespace FlickerFusionApp.Devices
 
         public void PlayEndBeepSound()
         {
-            ApplicationHelpers.PlaySound(SoundPlayer.SoundType.BeepClick);
+            ApplicationHelpers.PlaySound(LorsaLio.SoundPlayer.SoundType.EndBeep);
         }
 
         public string AppName => "Flicker Fusion App";

@@ -1,4 +1,3 @@
-using FlickerFusionApp.Resources;
 using LorsaLio;
 using ElroRia;
 using System;
@@ -19,7 +18,7 @@ namespace FlickerFusionApp.Devices
         /// <summary>
         /// Public constructor
         /// </summary>
-        public DeviceManager() : base(null, false)
+        public DeviceManager() : base(new DevComCallbacks(), false)
         {
             // If setup throws and HandleException absorbs it, the instance is still created, and
             // FlickerFusionManager may then fail because no manager list was set.

@@ -105,7 +105,7 @@ namespace FlickerFusionApp.Devices
             }
             catch (Exception e)
             {
-                if (ApplicationHelpersLocal.HandleException(e))
+                if (!ApplicationHelpersLocal.HandleException(e))
                 {
                     throw;
                 }

@@ -1,12 +1,8 @@
 using LorsaLio;
 using LorsaLio.AppStructure;
-using LorsaLio.Calibration;
 using LorsaLio.Controls;
 using LorsaLio.ContactSupport;
 using FlickerFusionApp.UserControls.TopBar;
-using LorsaLio.Globals;
-using LorsaLio.Globals.Containers;
-using LorsaLio.Globals.StaticMethods;
 
 namespace FlickerFusionApp.Pages;
 

@@ -1,5 +1,4 @@
 using FlickerFusionApp.Database.Models;
-using FlickerFusionApp.Resources;
 using LorsaLio;
 using LorsaLio.Data;
 using SQLite;

@@ -1,6 +1,5 @@
 using FlickerFusionApp.Database;
 using FlickerFusionApp.Devices;
-using FlickerFusionApp.ViewModels;
 using FlickerFusionApp.UserControls.DeviceBar;
 using FlickerFusionApp.UserControls.TopBar;
 
@@ -26,8 +25,8 @@ public partial class ManageSubjectsPage : NoNavigationContentPage
                 // Awaited so the database exists before the device is restored from storage and
                 // before subjects are read below.
                 await AppDatabaseHelper.CreateDatabaseIfNeeded();
-                // Not awaited, so the page shows without waiting for the device to reconnect.
-                _ = DeviceManager.Instance.FlickerFusionManager.SetToStoredDevice();
+                // Preselects the stored device without connecting to it.
+                DeviceManager.Instance.FlickerFusionManager.SetToStoredDevice();
                 MyDeviceBar.SetBindingContext();
 
                 initialAppearance = false;

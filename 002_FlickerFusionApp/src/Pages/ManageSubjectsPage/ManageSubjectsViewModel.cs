@@ -1,4 +1,3 @@
-using FlickerFusionApp.AppStructure;
 using FlickerFusionApp.Database.Models;
 using FlickerFusionApp.Database.Repositories;
 using FlickerFusionApp.Pages.ManageSubjectsPage;

@@ -1,4 +1,3 @@
-using FlickerFusionApp.ViewModels.ManualControl;
 using Microsoft.Maui.Controls;
 
 namespace FlickerFusionApp.Pages.ManualControlPage

@@ -4,7 +4,6 @@ using FlickerFusionApp.Devices;
 using FlickerFusionApp.UserControls.BasicSettingsSelector;
 using LorsaLio;
 using LorsaLio.AppStructure;
-using ElroRia.Cognition;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Graphics;
 
@@ -16,9 +15,9 @@ namespace FlickerFusionApp.Pages.ManualControlPage
     public class ManualControlViewModel : VerifyBackPressBaseViewModel
     {
         public ManualControlViewModel()
-            : base(isModal: false,
-                   statusBarColor: Colors.Purple,
-                   statusBarColorBackPressed: Colors.Orange)
+            : base(shouldVerifyBackButtonPress: false,
+                   entryBackgroundColor: Colors.Purple,
+                   invalidEntryBackgroundColor: Colors.Orange)
         {
             this.BasicSettings = new BasicSettingsSelectorViewModel(StimulusEnum.Right, 100);
             this.BasicSettings.IsManualControlPanel = true;
@@ -58,7 +57,7 @@ namespace FlickerFusionApp.Pages.ManualControlPage
 
                 // Sent whenever the device is connected, even if nothing is flashing, unlike the
                 // back-button path.
-                this.FlickerFusionDevice.StopFlashing(isAutodetectStopCommand: false);
+                this.FlickerFusionDevice.StopFlashing(isBeforeDisconnect: false);
             });
         }
 
@@ -115,7 +114,7 @@ namespace FlickerFusionApp.Pages.ManualControlPage
             // flashing. Leaving the page does nothing otherwise.
             if (this.FlickerFusionDevice?.IsConnected == true && this.FlickerFusionDevice.LatestFrequency.HasValue)
             {
-                this.FlickerFusionDevice.StopFlashing(isAutodetectStopCommand: false);
+                this.FlickerFusionDevice.StopFlashing(isBeforeDisconnect: false);
             }
 
             // Called after the stop so the flashing is ended before the base back-press handling
@@ -188,7 +187,7 @@ namespace FlickerFusionApp.Pages.ManualControlPage
 
             return new ManualControlFlashSettings(stimulus: this.BasicSettings.SelectedStimulus,
                                                   luminance: this.BasicSettings.Luminance,
-                                                  frequency: this.Frequency);
+                                                  startingFrequency: this.Frequency);
         }
     }
 }

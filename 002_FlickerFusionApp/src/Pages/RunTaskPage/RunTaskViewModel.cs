@@ -323,7 +323,7 @@ namespace FlickerFusionApp.Pages.RunTaskPage
 
 			if (taskSettingsViewModel != null)
 			{
-				SettingsContentView = ViewFactory.CreateContentView(taskSettingsViewModel);
+				SettingsContentView = ViewFactory.CreateContentView(taskSettingsViewModel, Navigation);
 			}
 		}
 

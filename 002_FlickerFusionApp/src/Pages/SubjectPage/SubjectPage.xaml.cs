@@ -1,4 +1,3 @@
-using FlickerFusionApp.ViewModels;
 
 namespace FlickerFusionApp.Pages.SubjectPage;
 

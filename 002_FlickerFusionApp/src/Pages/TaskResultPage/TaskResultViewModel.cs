@@ -95,7 +95,7 @@ public class TaskResultViewModel : VerifyBackPressBaseViewModel
         {
             SetProperty(ref this.taskViewModel, value);
             // The settings view is rebuilt on every assignment, so the value must not be null.
-            this.SettingsContentView = ViewFactory.CreateContentView(TaskSettingsBaseViewModel.CreateTaskSettingsViewModel(value.TaskSettings));
+            this.SettingsContentView = ViewFactory.CreateContentView(TaskSettingsBaseViewModel.CreateTaskSettingsViewModel(value.TaskSettings), Navigation);
         }
     }
 

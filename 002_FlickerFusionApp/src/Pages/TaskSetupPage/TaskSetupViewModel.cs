@@ -1,5 +1,4 @@
 using FlickerFusionApp.Database.Repositories;
-using FlickerFusionApp.Resources.Strings;
 using FlickerFusionApp.Tasks;
 using FlickerFusionApp.Tasks.AdaptiveTask;
 using FlickerFusionApp.Tasks.AutomaticTask;

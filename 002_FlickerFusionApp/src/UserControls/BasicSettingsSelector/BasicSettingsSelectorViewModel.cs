@@ -142,14 +142,14 @@ namespace FlickerFusionApp.UserControls.BasicSettingsSelector
             taskSettings.Stimulus = SelectedStimulus;
             taskSettings.Luminance = Luminance;
 
-            // Task types other than Intensity, NearThreshold and Automatic, or settings of a
+            // Task types other than SimpleFlicker, SimpleFusion and Automatic, or settings of a
             // non-matching class, receive no sweep rate even when one is selected.
             if (UsesSweepRate)
             {
                 switch (taskSettings.TaskType)
                 {
-                    case TaskTypes.Intensity:
-                    case TaskTypes.NearThreshold:
+                    case TaskTypes.SimpleFlicker:
+                    case TaskTypes.SimpleFusion:
                         if (taskSettings is SimpleTaskSettings simpleTaskSettings)
                             simpleTaskSettings.SweepRate = SelectedSweepRatePickerItem.SweepRate;
                         break;
