@@ -12,6 +12,7 @@ using ElroRia;
 using Microsoft.Maui;
 using Microsoft.Maui.Hosting;
 using Microsoft.Maui.Controls;
+using ITextToSpeech = LorsaLio.SoundPlayer.ITextToSpeech;
 
 namespace FlickerFusionApp.Android
 {

@@ -140,7 +140,7 @@ namespace FlickerFusionApp.Droid
             LorsaLio.Droid.ApplicationSpecific.MainActivity = this;
             // If ProductName is empty or does not name the namespace of the generated Resource
             // class, GetType returns null.
-            LorsaLio.Droid.ApplicationSpecific.RawResourceType = System.Reflection.Assembly.GetExecutingAssembly().GetType(ApplicationInfo.ProductName + ".Resource+Raw");
+            LorsaLio.Droid.ApplicationSpecific.RawResourceType = System.Reflection.Assembly.GetExecutingAssembly().GetType(FlickerFusionApp.Droid.ApplicationInfo.ProductName + ".Resource+Raw");
             ApplicationSpecific.DatabaseNameBase = "FlickerFusionAppDatabase";
             ApplicationSpecific.DatabaseNameExtension = ".db3";
             ApplicationSpecific.CurrentManualName = "FlickerFusionManual_Android_v11.13.19.pdf";

@@ -3,6 +3,7 @@ using LorsaLio.Controls;
 using Microsoft.Maui.Controls.Compatibility.Platform.Android;
 using Microsoft.Maui.Controls.Platform;
 using View = Android.Views.View;
+using Color = Android.Graphics.Color;
 namespace LorsaLio.Droid.Controls
 {
     public class CustomEntryRenderer : EntryRenderer

@@ -36,7 +36,7 @@ namespace LorsaLio.Droid.Data
                 {
                     return StorageLocation.External;
                 }
-                return StorageLocation.Personal;
+                return StorageLocation.Internal;
             }
         }
         private static string DatabaseName => ApplicationSpecific.DatabaseNameBase + ApplicationSpecific.DatabaseNameExtension;

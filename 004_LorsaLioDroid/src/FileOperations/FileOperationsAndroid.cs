@@ -266,7 +266,7 @@ namespace LorsaLio.Droid.FileOperations
         public string GetFullPath(StorageLocation location, string fileName)
         {
             string fileLocation = Path.Combine(FileOperationsAndroid.GetAndCreateFilePath(location), fileName);
-            if (location == StorageLocation.Resource)
+            if (location == StorageLocation.ResourceOrAsset)
             {
                 return CopyAssetOrResourceToStorage(fileLocation);
             }
@@ -287,8 +287,8 @@ namespace LorsaLio.Droid.FileOperations
                 case StorageLocation.External:
                     filePath = Android.App.Application.Context.GetExternalFilesDir(null).Path;
                     break;
-                case StorageLocation.Personal:
-                case StorageLocation.Resource:
+                case StorageLocation.Internal:
+                case StorageLocation.ResourceOrAsset:
                     filePath = System.Environment.GetFolderPath(System.Environment.SpecialFolder.MyDocuments);
                     filePath = Path.GetDirectoryName(filePath);
                     break;

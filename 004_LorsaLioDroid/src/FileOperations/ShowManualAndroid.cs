@@ -7,6 +7,7 @@ using Android.Widget;
 using LorsaLio.AppStructure;
 using LorsaLio.FileOperations;
 using Xamarin.Android.Net;
+using Application = Android.App.Application;
 
 namespace LorsaLio.Droid.FileOperations
 {

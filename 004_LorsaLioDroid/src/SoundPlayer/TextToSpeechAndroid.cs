@@ -7,6 +7,7 @@ using LorsaLio.SoundPlayer;
 using Java.Util;
 using Android.Content;
 using ITextToSpeech = LorsaLio.SoundPlayer.ITextToSpeech;
+using TextToSpeech = Android.Speech.Tts.TextToSpeech;
 
 namespace LorsaLio.Droid.SoundPlayer
 {
