@@ -143,6 +143,12 @@ namespace EvsaTo
 		const string MessageErrorNoToken = "Could not obtain authentication from remote server.";
 		const string MessageErrorValidation = "One or more required values were not set.";
 
+		/// <summary>
+		/// The support server's address (scheme, host, port) that the paths of the two URLs above go to.
+		/// The environment variable EVSATO_SUPPORT_SERVER sets it at start; otherwise it is the URLs' own.
+		/// </summary>
+		public static string SupportServerAddress { get; set; } = Environment.GetEnvironmentVariable("EVSATO_SUPPORT_SERVER") ?? new Uri(UrlForChallenge).GetLeftPart(UriPartial.Authority);
+
 		public static SubmissionObject GenerateQuestion()
 		{
 			return new SubmissionObject(ReportTypes.GeneralQuestion);
@@ -470,7 +476,7 @@ namespace EvsaTo
 			{
 				using (var client = new HttpClient())
 				{
-					var response = await client.GetAsync(UrlForChallenge);
+					var response = await client.GetAsync(SupportServerAddress.TrimEnd('/') + new Uri(UrlForChallenge).AbsolutePath);
 					// The body arrives wrapped in quotes, which must be stripped before it can be
 					// parsed.
 					var serializedToken = (await response.Content.ReadAsStringAsync()).Trim('"');
@@ -540,7 +546,7 @@ namespace EvsaTo
 						}
 
 						// attempt to upload
-						var submissionResponse = await client.PostAsync(UrlForSubmit, form);
+						var submissionResponse = await client.PostAsync(SupportServerAddress.TrimEnd('/') + new Uri(UrlForSubmit).AbsolutePath, form);
 						var submissionText = submissionResponse.Content.ReadAsStringAsync();
 						// Success requires a success status and a response body that contains the
 						// token's identifier.
