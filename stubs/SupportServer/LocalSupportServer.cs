@@ -4,7 +4,7 @@
 //   POST /ContactSupport/Submit/SubmitReport  -> a multipart form; accepted only when SubmissionIdentifier names a
 //        token issued here and SubmissionAnswer is that token's answer; then kept in DataFolder/<Identifier>/
 //        (submission.xml with every field and file part, files/ with the attached files) and answered with
-//        {"Identifier":"..."}. A form that is not multipart gives 400, an unknown identifier or wrong answer 403.
+//        {"identifier":"..."}. A form that is not multipart gives 400, an unknown identifier or wrong answer 403.
 // Each issued token answers one submission.
 using System.Collections.Concurrent;
 using System.Xml.Linq;
