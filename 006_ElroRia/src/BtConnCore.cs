@@ -60,6 +60,7 @@ namespace ElroRia
                 {
                     case DevComPacket.DefineCommandNormalMessage:
                     case DevComPacket.DefineCommandNormalWithResponseMessage:
+                    case DevComPacket.DefineCommandError:
                         packetLen = DevComPacketMessage.DefaultNormalLength;
                         if (useableLen < packetLen)
                         {

@@ -522,9 +522,9 @@ namespace ElroRia
 
                     //  check whether this must be ACK'd
                     if (currentMessage is DevComPacketRaw) currentMessage = null;
-                    // Raw and NoAcknowledgement packets expect no reply. Clearing them lets the
+                    // Raw and Normal packets expect no reply. Clearing them lets the
                     // next call dequeue straight away.
-                    if (currentMessage != null && currentMessage.AcknowledgementHandle == DevComPacket.AckHandle.NoAcknowledgement) currentMessage = null;
+                    if (currentMessage != null && currentMessage.AcknowledgementHandle == DevComManagerCore.AcknowledgementHandling.Normal) currentMessage = null;
 
                     // Blocks the writer thread for up to 500 ms after every first send.
                     if (SendDelay > 0) Thread.Sleep(SendDelay);

@@ -47,10 +47,10 @@ namespace ElroRia
                         Year = val;
                         break;
                     case 2:
-                        Day = val;
+                        Month = val;
                         break;
                     case 3:
-                        Month = val;
+                        Day = val;
                         break;
                 }
             }
