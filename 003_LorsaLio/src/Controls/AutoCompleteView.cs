@@ -2,7 +2,6 @@ using System.Collections.ObjectModel;
 using System.Collections.Specialized;
 using System.Text.RegularExpressions;
 using System.Windows.Input;
-using LCTSCommon;
 
 namespace LorsaLio.Controls
 {
@@ -32,11 +31,7 @@ namespace LorsaLio.Controls
         public static readonly BindableProperty SelectedItemProperty =
             BindableProperty.Create("SelectedItem", typeof(IAutoCompleteSearchObject), typeof(AutoCompleteView), null, BindingMode.OneWay, propertyChanged: SelectedItemChanged);
 
-        /// <summary>
-        /// The property is registered as "ShowSearchButton". Bindings and styles must use that
-        /// name, not the field name.
-        /// </summary>
-        public static readonly BindableProperty ShowSearchProperty =
+        public static readonly BindableProperty ShowSearchButtonProperty =
             BindableProperty.Create("ShowSearchButton", typeof(bool), typeof(AutoCompleteView), true, BindingMode.OneWay, propertyChanged: ShowSearchChanged);
 
         public static readonly BindableProperty SuggestionsProperty =
@@ -127,10 +122,10 @@ namespace LorsaLio.Controls
         {
             get
             {
-                return (bool)GetValue(AutoCompleteView.ShowSearchProperty);
+                return (bool)GetValue(AutoCompleteView.ShowSearchButtonProperty);
             }
 
-            set => SetValue(AutoCompleteView.ShowSearchProperty, value);
+            set => SetValue(AutoCompleteView.ShowSearchButtonProperty, value);
         }
 
         /// <summary>

@@ -1,0 +1,9 @@
+namespace LorsaLio
+{
+    /// <summary>
+    /// The application class the library's MauiProgram names; the app itself has its own.
+    /// </summary>
+    public class App : Application
+    {
+    }
+}
