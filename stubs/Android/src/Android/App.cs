@@ -51,6 +51,12 @@ namespace Android.App
     {
         private static Application current;
 
+        /// <summary>The phone's runtime sets up the app's process (its HOME) before the app starts.</summary>
+        static Application()
+        {
+            _ = PhoneState.StorageRoot;
+        }
+
         public Application()
         {
             current = this;

@@ -29,8 +29,8 @@ namespace Android.Content
 
         public virtual ApplicationInfo ApplicationInfo => new ApplicationInfo();
 
-        /// <summary>The app's private files: data/files of the phone's storage.</summary>
-        public virtual Java.IO.File FilesDir => new Java.IO.File(PhoneState.Folder("data", "files"));
+        /// <summary>The app's private folder: data/ of the phone's storage.</summary>
+        public virtual Java.IO.File FilesDir => new Java.IO.File(PhoneState.Folder("data"));
 
         public virtual Java.IO.File CacheDir => new Java.IO.File(PhoneState.Folder("cache"));
 

@@ -56,7 +56,7 @@ namespace Android.Net
 namespace AndroidX.Core.Content
 {
     /// <summary>
-    /// Content URIs for files in the app's folders of the phone's storage: files (data/files),
+    /// Content URIs for files in the app's folders of the phone's storage: files (data/),
     /// cache, external_files (external/). Other files have no configured root, as on Android.
     /// </summary>
     public class FileProvider : Java.Lang.Object
@@ -66,7 +66,7 @@ namespace AndroidX.Core.Content
             string path = file.AbsolutePath;
             foreach ((string root, string folder) in new[]
             {
-                ("files", Path.Combine(PhoneState.StorageRoot, "data", "files")),
+                ("files", Path.Combine(PhoneState.StorageRoot, "data")),
                 ("cache", Path.Combine(PhoneState.StorageRoot, "cache")),
                 ("external_files", Path.Combine(PhoneState.StorageRoot, "external"))
             })

@@ -1,6 +1,8 @@
 // Stands in for the Android platform: MAUI's Compatibility renderers for Android (the package is
 // not served here) and ExportRenderer, which registers a renderer for a control.
 using System;
+using System.Collections.Generic;
+using System.Reflection;
 using Android.Content;
 using AndroidX.AppCompat.Widget;
 using Microsoft.Maui.Controls.Platform;
@@ -16,6 +18,50 @@ namespace Microsoft.Maui.Controls
     {
         public ExportRendererAttribute(Type handler, Type target) : base(handler, target)
         {
+            Handler = handler;
+            Target = target;
+        }
+
+        /// <summary>The control type (the first argument).</summary>
+        public Type Handler { get; }
+
+        /// <summary>The renderer type.</summary>
+        public Type Target { get; }
+    }
+}
+
+namespace StandInPhone
+{
+    public static class CompatibilityRenderers
+    {
+        /// <summary>
+        /// Runs the renderer registered with ExportRenderer for the element's type (or its nearest
+        /// base type) on a new stand-in widget: constructs it with the context and gives it the
+        /// element, so its OnElementChanged runs. Null when no renderer is registered.
+        /// </summary>
+        public static object Attach(Microsoft.Maui.Controls.VisualElement element, Context context)
+        {
+            var registered = new Dictionary<Type, Type>();
+            foreach (Assembly assembly in AppDomain.CurrentDomain.GetAssemblies())
+            {
+                foreach (Microsoft.Maui.Controls.ExportRendererAttribute export in
+                    assembly.GetCustomAttributes<Microsoft.Maui.Controls.ExportRendererAttribute>())
+                {
+                    registered[export.Handler] = export.Target;
+                }
+            }
+
+            for (Type type = element.GetType(); type != null; type = type.BaseType)
+            {
+                if (registered.TryGetValue(type, out Type rendererType))
+                {
+                    object renderer = Activator.CreateInstance(rendererType, context);
+                    rendererType.GetMethod("SetElement").Invoke(renderer, new object[] { element });
+                    return renderer;
+                }
+            }
+
+            return null;
         }
     }
 }

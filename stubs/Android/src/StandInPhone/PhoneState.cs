@@ -19,10 +19,11 @@ namespace StandInPhone
         }
 
         /// <summary>
-        /// The phone's storage folder: data/ (the app's private folder; data/files is
-        /// Context.FilesDir), external/ (GetExternalFilesDir), assets/ (the app's assets), cache/.
-        /// As Android's runtime does for an app, HOME points at the files folder, so
-        /// SpecialFolder.MyDocuments is data/files and its parent the private folder.
+        /// The phone's storage folder: data/ (the app's private folder, Context.FilesDir),
+        /// external/ (GetExternalFilesDir), assets/ (the app's assets), cache/. HOME is set to
+        /// data/, as Android's runtime points it into the app's private folder, so that .NET's
+        /// SpecialFolder.MyDocuments is data/Documents and its parent (the app's "Internal"
+        /// storage, where the database goes) is data/.
         /// </summary>
         public static string StorageRoot
         {
@@ -30,9 +31,9 @@ namespace StandInPhone
             set
             {
                 storageRoot = Path.GetFullPath(value);
-                string filesDir = Path.Combine(storageRoot, "data", "files");
-                Directory.CreateDirectory(filesDir);
-                Environment.SetEnvironmentVariable("HOME", filesDir);
+                string dataDir = Path.Combine(storageRoot, "data");
+                Directory.CreateDirectory(Path.Combine(dataDir, "Documents"));
+                Environment.SetEnvironmentVariable("HOME", dataDir);
             }
         }
 
