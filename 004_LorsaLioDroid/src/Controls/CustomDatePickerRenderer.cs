@@ -2,6 +2,7 @@ using Android.Graphics;
 using LorsaLio.Controls;
 using Microsoft.Maui.Controls.Compatibility.Platform.Android;
 using Microsoft.Maui.Controls.Platform;
+[assembly: Microsoft.Maui.Controls.ExportRenderer(typeof(LorsaLio.Controls.CustomDatePicker), typeof(LorsaLio.Droid.Controls.CustomDatePickerRenderer))]
 namespace LorsaLio.Droid.Controls
 {
     public class CustomDatePickerRenderer : DatePickerRenderer

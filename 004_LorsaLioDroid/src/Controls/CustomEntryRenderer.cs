@@ -4,6 +4,7 @@ using Microsoft.Maui.Controls.Compatibility.Platform.Android;
 using Microsoft.Maui.Controls.Platform;
 using View = Android.Views.View;
 using Color = Android.Graphics.Color;
+[assembly: Microsoft.Maui.Controls.ExportRenderer(typeof(LorsaLio.Controls.CustomEntry), typeof(LorsaLio.Droid.Controls.CustomEntryRenderer))]
 namespace LorsaLio.Droid.Controls
 {
     public class CustomEntryRenderer : EntryRenderer

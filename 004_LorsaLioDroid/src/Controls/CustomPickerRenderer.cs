@@ -3,6 +3,7 @@ using LorsaLio.Controls;
 using Microsoft.Maui.Controls.Compatibility.Platform.Android;
 using Microsoft.Maui.Controls.Compatibility.Platform.Android.AppCompat;
 using Microsoft.Maui.Controls.Platform;
+[assembly: Microsoft.Maui.Controls.ExportRenderer(typeof(LorsaLio.Controls.CustomPicker), typeof(LorsaLio.Droid.Controls.CustomPickerRenderer))]
 namespace LorsaLio.Droid.Controls
 {
     public class CustomPickerRenderer : PickerRenderer

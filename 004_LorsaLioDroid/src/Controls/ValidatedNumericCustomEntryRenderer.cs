@@ -1,4 +1,5 @@
 using Android.Text;
+[assembly: Microsoft.Maui.Controls.ExportRenderer(typeof(LorsaLio.Controls.ValidatedNumericCustomEntry), typeof(LorsaLio.Droid.Controls.ValidatedNumericCustomEntryRenderer))]
 namespace LorsaLio.Droid.Controls
 {
     public class ValidatedNumericCustomEntryRenderer : CustomEntryRenderer
