@@ -10,16 +10,15 @@ namespace FlickerFusionApp.Tasks;
 public partial class SingleTaskSettingContentView : ContentView
 {
     /// <summary>
-    /// Two-way by default, so a picker or editor bound to ValueText can both push and receive the
-    /// value; until set, the label would show "NA" only once the setter or OnBindingContextChanged
-    /// copies it.
+    /// One-way: the sources are display strings; each change is copied to the value label.
     /// </summary>
     public static readonly BindableProperty ValueTextProperty = BindableProperty.Create(
         nameof(ValueText),
         typeof(string),
         typeof(SingleTaskSettingContentView),
         defaultValue: "NA",
-        defaultBindingMode: BindingMode.TwoWay
+        defaultBindingMode: BindingMode.OneWay,
+        propertyChanged: (bindable, oldValue, newValue) => ((SingleTaskSettingContentView)bindable).ValueLabel.Text = (string)newValue
     );
 
     private string headerText;
@@ -70,13 +69,7 @@ public partial class SingleTaskSettingContentView : ContentView
     public string ValueText
     {
         get => (string)GetValue(ValueTextProperty);
-        set
-        {
-            SetValue(ValueTextProperty, value);
-            // Bindings write through SetValue, not this setter, so a bound change can leave
-            // ValueLabel stale until the binding context changes.
-            ValueLabel.Text = value;
-        }
+        set => SetValue(ValueTextProperty, value);
     }
 
     protected override void OnBindingContextChanged()

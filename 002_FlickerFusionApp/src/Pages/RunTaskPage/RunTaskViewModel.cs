@@ -343,7 +343,7 @@ namespace FlickerFusionApp.Pages.RunTaskPage
 				{
 					Device.BeginInvokeOnMainThread(async () =>
 					{
-						await Navigation.Push(ViewFactory.CreatePage(viewModel));
+						await Navigation.Push(page);
 					});
 				}
 				else

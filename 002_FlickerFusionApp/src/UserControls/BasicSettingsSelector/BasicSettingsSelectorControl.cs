@@ -28,9 +28,9 @@ public partial class BasicSettingsSelectorControl: StackLayout
         if (newValue is null)
             return;
 
-        // The view model becomes the BindingContext, so the XAML bindings resolve against it
-        // instead of an inherited context.
+        // The view model becomes the inner layout's BindingContext, so the XAML bindings resolve
+        // against it while the control's own binding keeps its outer context.
         if (obj is BasicSettingsSelectorControl control)
-            control.BindingContext = (BasicSettingsSelectorViewModel)newValue;
+            control.SettingsLayout.BindingContext = (BasicSettingsSelectorViewModel)newValue;
     }
 }

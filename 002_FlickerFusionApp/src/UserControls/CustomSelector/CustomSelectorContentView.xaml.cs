@@ -102,7 +102,7 @@ public partial class CustomSelectorContentView : ContentView
         typeof(CustomFrameWithLabelBase),
         typeof(CustomSelectorContentView),
         null,
-        BindingMode.OneWay,
+        BindingMode.TwoWay,
         null,
         SelectedCustomFrameChanged);
 

@@ -10,7 +10,7 @@ public partial class CustomSliderContentView : ContentView
     public static readonly BindableProperty CurrentValueProperty = BindableProperty.Create(
         nameof(CurrentValue),
         typeof(double), typeof(CustomSliderContentView),
-        0.0, BindingMode.OneWay, null, null, null, null, null);
+        0.0, BindingMode.TwoWay, null, CurrentValueChanged, null, null, null);
 
     public static readonly BindableProperty DisallowRapidButtonClicksProperty = BindableProperty.Create(
         nameof(DisallowRapidButtonClicks),
@@ -39,13 +39,15 @@ public partial class CustomSliderContentView : ContentView
     public double CurrentValue
     {
         get => (double)GetValue(CurrentValueProperty);
-        set
-        {
-            SetValue(CurrentValueProperty, value);
-            // Keeps the slider and the value label in step with the bound value.
-            MainSlider.Value = value;
-            CurrentValueLabel.Text = value.ToString(decimalFormat);
-        }
+        set => SetValue(CurrentValueProperty, value);
+    }
+
+    static void CurrentValueChanged(BindableObject bindable, object oldValue, object newValue)
+    {
+        // Keeps the slider and the value label in step with the bound value.
+        var view = (CustomSliderContentView)bindable;
+        view.MainSlider.Value = (double)newValue;
+        view.CurrentValueLabel.Text = ((double)newValue).ToString(view.decimalFormat);
     }
 
     public bool DisallowRapidButtonClicks

@@ -17,18 +17,17 @@ public partial class DeviceBarContentView
     }
 
     /// <summary>
-    /// The binding context is created on the first measure, not in the constructor, so IsMainPage
-    /// set in XAML is already known; a main page calls SetBindingContext itself.
+    /// The binding context is created when the bar joins its page, not in the constructor, so
+    /// IsMainPage set in XAML is already known; a main page calls SetBindingContext itself.
     /// </summary>
-    protected override Microsoft.Maui.SizeRequest OnMeasure(double widthConstraint, double heightConstraint)
+    protected override void OnParentSet()
     {
+        base.OnParentSet();
         if (isInitialAppearance && !IsMainPage)
         {
             SetBindingContext();
         }
         isInitialAppearance = false;
-        // Measure the size of the ContentView
-        return base.OnMeasure(widthConstraint, heightConstraint);
     }
 
 }

@@ -101,8 +101,9 @@ public class TopBarViewModel : BaseViewModel
     {
         string result = await Application.Current!.MainPage!.DisplayActionSheet(String.Empty, "Cancel", null,
             HamburgerMenuOptions.ToArray());
-        // A cancelled sheet returns "Cancel" or null and falls to the default branch, so pages
-        // receive it as an option result.
+        // A cancelled sheet returns "Cancel" or null, which is no option.
+        if (result == null || result == "Cancel")
+            return;
         switch (result)
         {
             case SelectDevice:
