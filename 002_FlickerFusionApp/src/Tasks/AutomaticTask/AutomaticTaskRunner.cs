@@ -91,6 +91,7 @@ namespace FlickerFusionApp.Tasks.AutomaticTask
             this.curTaskViewModel = new SimpleTaskViewModel(fusionTaskSettings);
             curTaskRunner = CreateTaskRunnerForTaskViewModel(this.curTaskViewModel);
             curTaskRunner.TaskCompleted += this.CurTaskRunnerTaskCompleted;
+            curTaskRunner.TaskTimedOut += this.CurTaskRunnerTaskTimedOut;
             Task.Factory.StartNew(curTaskRunner.RunTest);
 
             while (!curViewModel.FusionTestResult.HasValue)

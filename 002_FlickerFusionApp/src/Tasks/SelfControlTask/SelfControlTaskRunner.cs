@@ -59,6 +59,7 @@ public class SelfControlTaskRunner : TaskRunnerBase
 
         Device.ButtonPressed += HandleButtonPress;
         Device.FlashRateReceived += HandleFlashRateReceived;
+        Device.TimeOutReceived += HandleTimeOutReceived;
         testInProgress = true;
         
         Device.StartFlashing(taskSettings);
@@ -184,8 +185,9 @@ public class SelfControlTaskRunner : TaskRunnerBase
 
     private void TaskCleanup()
     {
-        // FlashRateReceived stays subscribed; only the button handler is removed.
         Device.StopFlashing(false);
         Device.ButtonPressed -= HandleButtonPress;
+        Device.FlashRateReceived -= HandleFlashRateReceived;
+        Device.TimeOutReceived -= HandleTimeOutReceived;
     }
 }

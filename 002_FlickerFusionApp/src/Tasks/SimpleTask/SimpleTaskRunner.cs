@@ -72,7 +72,7 @@ public class SimpleTaskRunner : TaskRunnerBase
 
     private void TaskCleanup()
     {
-        // Only the button handler is removed here; the timeout subscription stays attached.
         Device.ButtonPressed -= HandleButtonPressed;
+        Device.TimeOutReceived -= HandleTimeOutReceived;
     }
 }
