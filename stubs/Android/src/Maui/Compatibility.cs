@@ -70,8 +70,10 @@ namespace Microsoft.Maui.Controls.Compatibility.Platform.Android
 {
     public static class ColorExtensions
     {
+        /// <summary>A colour the control leaves unset (null) converts as the default text colour, black.</summary>
         public static AndroidColor ToAndroid(this Microsoft.Maui.Graphics.Color self)
         {
+            self ??= Microsoft.Maui.Graphics.Colors.Black;
             return new AndroidColor((int)(self.Red * 255), (int)(self.Green * 255), (int)(self.Blue * 255), (int)(self.Alpha * 255));
         }
     }
