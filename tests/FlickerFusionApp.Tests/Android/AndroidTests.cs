@@ -132,4 +132,35 @@ public class AndroidTests
             }
         }
     }
+
+    [Fact]
+    public void DiscoveryReportsUnpairedDevicesThenFinishes()
+    {
+        lock (PhoneState.BluetoothDevices)
+        {
+            PhoneState.BluetoothDevices.Add(new PhoneBluetoothDevice("12022XYZ", "00:12:02:2A:BC:78", false, () => Stream.Null));
+        }
+        var found = new List<MobileBluetoothDevice>();
+        bool finished = false;
+        var manager = new DevComManagerDroid();
+        manager.DeviceDiscovered += (s, d) => found.Add(d);
+        manager.DiscoveryFinished += (s, e) => finished = true;
+        try
+        {
+            Assert.DoesNotContain(manager.GetPairedDevices(), d => d.Name == "12022XYZ");
+            manager.StartDiscover();
+            Assert.True(manager.IsDiscovering);
+            TestPlatform.WaitUntil(() => finished);
+            Assert.True(finished);
+            var device = Assert.Single(found);
+            Assert.True(device.Name == "12022XYZ" && device.IsDiscovered && !device.IsBonded);
+        }
+        finally
+        {
+            lock (PhoneState.BluetoothDevices)
+            {
+                PhoneState.BluetoothDevices.Clear();
+            }
+        }
+    }
 }
