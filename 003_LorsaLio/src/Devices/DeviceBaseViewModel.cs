@@ -48,7 +48,7 @@ namespace LorsaLio
         /// <summary>
         /// Key of the communication manager's link; -1 while none is opened.
         /// </summary>
-        public int DeviceKey { get; private set; } = -1;
+        internal int DeviceKey { get; private set; } = -1;
 
         public string SerialString
         {
