@@ -1,12 +1,16 @@
 using ElroRia;
 using FlickerFusionApp.Tests.LorsaLioTests;
 using FlickerFusionDeviceStandIn;
+using LorsaLio.ContactSupport;
 using LorsaLio.Controls;
+using LorsaLio.Data;
 using LorsaLio.Droid;
 using LorsaLio.Droid.ContactSupport;
 using LorsaLio.Droid.Controls;
 using LorsaLio.Droid.Data;
 using LorsaLio.Droid.FileOperations;
+using LorsaLio.NotificationService;
+using LorsaLio.SoundPlayer;
 using StandInPhone;
 using Xunit;
 using Kinds = ElroRia.DevComPassthroughStatusNotification.StatusKinds;
@@ -29,6 +33,40 @@ public class AndroidTests
     {
         TestPlatform.Init();
     }
+
+    [Fact]
+    public void MainApplicationRegistersTheAndroidServices()
+    {
+        // The test platform's services come back afterwards, for the other tests in the collection.
+        var notifications = DependencyService.Get<INotificationService>();
+        var information = DependencyService.Get<IApplicationInformation>();
+        var internet = DependencyService.Get<IVerifyInternetConnection>();
+        try
+        {
+            var application = new FlickerFusionApp.Android.MainApplication(IntPtr.Zero, global::Android.Runtime.JniHandleOwnership.DoNotTransfer);
+            application.OnCreate();
+            Assert.NotNull(application.Services);
+            Assert.IsType<SQLiteAndroid>(Get<ISQLite>());
+            Assert.IsType<DevComManagerDroid>(Get<IDevComMobileManager>());
+            Assert.IsType<LorsaLio.Droid.SoundPlayer.PlaySoundsAndroid>(Get<IPlaySounds>());
+            Assert.IsType<ApplicationInformationAndroid>(Get<IApplicationInformation>());
+            Assert.IsType<LorsaLio.Droid.ContactSupport.VerifyInternetConnectionAndroid>(Get<IVerifyInternetConnection>());
+            Assert.IsType<ScreenSizeAndroid>(Get<IScreenSize>());
+            Assert.IsType<FileOperationsAndroid>(Get<LorsaLio.FileOperations.IFileOperations>());
+            Assert.IsType<OpenPdfAndroid>(Get<LorsaLio.FileOperations.IOpenPdf>());
+            Assert.IsType<ShowManualAndroid>(Get<LorsaLio.FileOperations.IShowManual>());
+            Assert.IsType<LorsaLio.Droid.NotificationService.NotificationServiceAndroid>(Get<INotificationService>());
+            Assert.IsType<LorsaLio.Droid.SoundPlayer.TextToSpeechAndroid>(Get<LorsaLio.SoundPlayer.ITextToSpeech>());
+        }
+        finally
+        {
+            DependencyService.RegisterSingleton(notifications);
+            DependencyService.RegisterSingleton(information);
+            DependencyService.RegisterSingleton(internet);
+        }
+    }
+
+    private static T Get<T>() where T : class => DependencyService.Get<T>(DependencyFetchTarget.NewInstance);
 
     [Theory]
     [InlineData(typeof(CustomEntry), "LorsaLio-Android")]
@@ -82,12 +120,12 @@ public class AndroidTests
     [Fact]
     public void ExportedRenderersRunOnTheirControls()
     {
-        var context = Android.App.Application.Context;
+        var context = global::Android.App.Application.Context;
         var entry = (CustomEntryRenderer)CompatibilityRenderers.Attach(new CustomEntry { ShowLine = false, Text = "abc" }, context);
-        Assert.IsType<Android.Graphics.Drawables.ColorDrawable>(entry.Control.Background);
+        Assert.IsType<global::Android.Graphics.Drawables.ColorDrawable>(entry.Control.Background);
         Assert.NotNull(((CustomEntryRenderer)CompatibilityRenderers.Attach(new CustomEntry(), context)).Control.BackgroundTintList);
         var numeric = CompatibilityRenderers.Attach(new ValidatedNumericCustomEntry(), context);
-        Assert.Equal(Android.Text.InputTypes.ClassNumber | Android.Text.InputTypes.NumberFlagSigned | Android.Text.InputTypes.NumberFlagDecimal,
+        Assert.Equal(global::Android.Text.InputTypes.ClassNumber | global::Android.Text.InputTypes.NumberFlagSigned | global::Android.Text.InputTypes.NumberFlagDecimal,
             Assert.IsType<ValidatedNumericCustomEntryRenderer>(numeric).Control.InputType);
         Assert.IsType<CustomEditorRenderer>(CompatibilityRenderers.Attach(new CustomEditor(), context));
         var picker = Assert.IsType<CustomPickerRenderer>(CompatibilityRenderers.Attach(new CustomPicker(), context));
