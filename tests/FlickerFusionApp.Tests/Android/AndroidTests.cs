@@ -150,6 +150,8 @@ public class AndroidTests
         {
             Assert.Contains(manager.GetPairedDevices(), d => d.Address == device.Address && d.Name == "12022ABC" && d.IsBonded);
             Assert.Equal(-1, manager.Connect("not an address"));
+            manager.Connect("00:12:02:2A:BC:99");
+            TestPlatform.WaitUntil(() => { lock (kinds) return kinds.Contains(Kinds.ConnectionFailed); });
 
             int key = manager.Connect(device.Address);
             TestPlatform.WaitUntil(() => { lock (kinds) return kinds.Contains(Kinds.Discovered); });
@@ -158,7 +160,7 @@ public class AndroidTests
 
             manager.Disconnect(key);
             TestPlatform.WaitUntil(() => { lock (kinds) return kinds.Contains(Kinds.Disconnected); });
-            Assert.Equal(new[] { Kinds.Connecting, Kinds.Discovered, Kinds.Disconnected }, kinds);
+            Assert.Equal(new[] { Kinds.Connecting, Kinds.ConnectionFailed, Kinds.Connecting, Kinds.Discovered, Kinds.Disconnected }, kinds);
             Assert.False(device.IsLinked);
         }
         finally
