@@ -89,8 +89,8 @@ public sealed class TestDevComManager : IDevComMobileManager
         new MobileBluetoothDevice("00:AA:BB:CC:DD:03", "Headphones", true, false),
     };
 
-    /// <summary>Address to key of each link the app opened.</summary>
-    public Dictionary<string, int> Links { get; } = new();
+    /// <summary>Address and key of each link the app opened, in order.</summary>
+    public List<(string Address, int Key)> Links { get; } = new();
 
     public List<(int Key, int Id, byte[] Payload)> Sent { get; } = new();
 
@@ -122,7 +122,7 @@ public sealed class TestDevComManager : IDevComMobileManager
         return true;
     }
 
-    public bool GetConnectionState(int deviceKey) => Links.ContainsValue(deviceKey);
+    public bool GetConnectionState(int deviceKey) => Links.Any(link => link.Key == deviceKey);
 
     public string GetSerialNumber(int deviceKey) => null;
 
@@ -134,7 +134,16 @@ public sealed class TestDevComManager : IDevComMobileManager
 
     public void CancelDiscover() => DiscoveryFinished?.Invoke(this, EventArgs.Empty);
 
-    public int Connect(string address) => Links[address] = nextKey++;
+    public int Connect(string address)
+    {
+        Links.Add((address, nextKey));
+        return nextKey++;
+    }
+
+    public int KeyOf(string address) => Links.Last(link => link.Address == address).Key;
+
+    /// <summary>Every link reports Disconnected, as when the phone's Bluetooth goes off.</summary>
+    public void DropAll() => Links.ForEach(link => Disconnect(link.Key));
 
     public void Disconnect(int deviceKey) => Raise(DevComPassthroughStatusNotification.GetConnection(deviceKey, null, null, false));
 

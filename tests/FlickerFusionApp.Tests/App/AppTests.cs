@@ -14,6 +14,7 @@ using FlickerFusionApp.Tasks.SimpleTask;
 using LorsaLio;
 using LorsaLio.AppStructure;
 using LorsaLio.ContactSupport;
+using FlickerFusionApp.Tests.LorsaLioTests;
 using Xunit;
 
 namespace FlickerFusionApp.Tests.AppTests;
@@ -37,6 +38,10 @@ public class AppTests
         var root = Assert.IsType<Pages.ManageSubjectsPage.ManageSubjectsPage>(navigationPage.RootPage);
         Assert.IsType<ManageSubjectsViewModel>(root.BindingContext);
         Assert.Same(AppMainPageHelper.Instance.AppMainViewModelReference, root.BindingContext);
+
+        // Its first appearance made the database, restored the stored device and bound the device bar.
+        TestPlatform.WaitUntil(() => root.FindByName<VisualElement>("MyDeviceBar").BindingContext is UserControls.DeviceBar.DeviceBarViewModel);
+        Assert.IsType<UserControls.DeviceBar.DeviceBarViewModel>(root.FindByName<VisualElement>("MyDeviceBar").BindingContext);
     }
 
     /// <summary>Each registered view model, made as the app makes it.</summary>
