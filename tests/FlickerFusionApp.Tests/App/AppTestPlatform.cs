@@ -3,7 +3,9 @@
 // IDevComMobileManager in DependencyService before DeviceManager.Instance is first built, and the
 // App as the current application so its resources are found.
 using ElroRia;
+using System.Reflection;
 using FlickerFusionApp.Database;
+using FlickerFusionApp.Devices;
 using FlickerFusionApp.Tests.LorsaLioTests;
 using LorsaLio.Controls;
 using LorsaLio.Data;
@@ -26,6 +28,12 @@ public static class AppTestPlatform
         DependencyService.RegisterSingleton<ISQLite>(Database);
         DependencyService.RegisterSingleton<IDevComMobileManager>(Devices);
         DependencyService.RegisterSingleton<IScreenSize>(new TestScreen());
+        // A hub that another test (an app started on the phone) built on the phone's manager is dropped.
+        var hub = typeof(DeviceManager).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static);
+        if ((hub.GetValue(null) as DeviceManager)?.CommunicationManager is { } manager && manager != Devices)
+        {
+            hub.SetValue(null, null);
+        }
         DataHelpers.ClearConnection();
         AppDatabaseHelper.CreateDatabaseIfNeeded().Wait();
         App ??= new App();
