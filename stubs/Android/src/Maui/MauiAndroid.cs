@@ -25,6 +25,7 @@ namespace Microsoft.Maui
         {
             Current = this;
             Services = CreateMauiApp().Services;
+            StandInPhone.PhoneWindow.AttachApplication(Services);
             base.OnCreate();
         }
 
@@ -33,6 +34,12 @@ namespace Microsoft.Maui
 
     public class MauiAppCompatActivity : AppCompatActivity
     {
+        /// <summary>Creates the MAUI window from the application and shows its page.</summary>
+        protected override void OnCreate(Bundle savedInstanceState)
+        {
+            base.OnCreate(savedInstanceState);
+            StandInPhone.PhoneWindow.Create(this);
+        }
     }
 }
 
