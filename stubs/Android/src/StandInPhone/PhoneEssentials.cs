@@ -80,7 +80,7 @@ namespace StandInPhone
                 granted.Add(__instance.GetType());
             }
 
-            PhoneState.Report("alert", "Allow " + __instance.GetType().Name + "? [Allow]: Allow");
+            PhoneState.Report("alert", "Allow " + __instance.GetType().Name + "? [Allow] (the user allows)");
             __result = Task.FromResult(PermissionStatus.Granted);
             return false;
         }

@@ -85,12 +85,17 @@ namespace StandInPhone
                 text.AppendLine(item.Line);
             }
 
+            // A dialog still waiting for its answer is shown once, marked "?".
+            var dialogs = PhoneDialogs.Shown.Select(d => d.ToString()).Concat(AndroidDialogs().Select(DialogText)).ToList();
             while (reports.TryDequeue(out string report))
             {
-                text.AppendLine(report);
+                if (!dialogs.Any(d => report == "! alert: " + d))
+                {
+                    text.AppendLine(report);
+                }
             }
 
-            foreach (string dialog in PhoneDialogs.Shown.Select(d => d.ToString()).Concat(AndroidDialogs().Select(DialogText)))
+            foreach (string dialog in dialogs)
             {
                 text.AppendLine("? " + dialog);
             }
