@@ -1,7 +1,7 @@
 // Stands in for MAUI Essentials' Android implementations: FileSystem (app-package files from the
 // phone's assets folder, app data and cache folders in the phone's storage), Email (the composer
 // is reported), Launcher (the opened address is reported), DeviceInfo (an Android phone), and
-// Permissions (the user taps Allow), the last through Lib.Harmony, as MAUI has no seam there.
+// Permissions (granted, as a user tapping Allow would), the last through Lib.Harmony, as MAUI has no seam there.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -18,7 +18,6 @@ namespace StandInPhone
 {
     public static class PhoneEssentials
     {
-        private static readonly HashSet<Type> granted = new HashSet<Type>();
         private static bool installed;
 
         /// <summary>Puts the phone's implementations in place (once).</summary>
@@ -61,26 +60,18 @@ namespace StandInPhone
             }
         }
 
-        /// <summary>Granted once the user has allowed it, else denied (not asked yet).</summary>
-        private static bool CheckStatus(Permissions.BasePermission __instance, ref Task<PermissionStatus> __result)
+        /// <summary>
+        /// The phone grants what the app asks for, as a user tapping Allow would (and Android 14
+        /// grants storage access to the app's own external folder without asking).
+        /// </summary>
+        private static bool CheckStatus(ref Task<PermissionStatus> __result)
         {
-            lock (granted)
-            {
-                __result = Task.FromResult(granted.Contains(__instance.GetType()) ? PermissionStatus.Granted : PermissionStatus.Denied);
-            }
-
+            __result = Task.FromResult(PermissionStatus.Granted);
             return false;
         }
 
-        /// <summary>The phone asks the user, who taps Allow.</summary>
-        private static bool Request(Permissions.BasePermission __instance, ref Task<PermissionStatus> __result)
+        private static bool Request(ref Task<PermissionStatus> __result)
         {
-            lock (granted)
-            {
-                granted.Add(__instance.GetType());
-            }
-
-            PhoneState.Report("alert", "Allow " + __instance.GetType().Name + "? [Allow] (the user allows)");
             __result = Task.FromResult(PermissionStatus.Granted);
             return false;
         }

@@ -29,7 +29,10 @@ namespace StandInPhone
         private readonly TextWriter output;
         private readonly ConcurrentQueue<string> reports = new ConcurrentQueue<string>();
         private readonly ConditionalWeakTable<VisualElement, object> rendered = new ConditionalWeakTable<VisualElement, object>();
+        private const int TouchInterval = 1100;
+
         private Dictionary<Type, bool> withRenderer;
+        private long lastTouch = -TouchInterval;
         private int assemblyCount;
 
         public PhoneScreen(TextWriter output)
@@ -59,7 +62,10 @@ namespace StandInPhone
                     break;
                 }
 
-                Show();
+                if (!PhoneLauncher.Closed)
+                {
+                    Show();
+                }
             }
 
             if (PhoneLauncher.Closed)
@@ -149,6 +155,18 @@ namespace StandInPhone
                         if ((verb == "tap" || verb == "select") == (value != null))
                         {
                             throw new FormatException(Help);
+                        }
+
+                        if (verb == "tap" || verb == "select")
+                        {
+                            // A finger needs about a second between taps (the app ignores faster repeats).
+                            long wait = lastTouch + TouchInterval - Environment.TickCount64;
+                            if (wait > 0)
+                            {
+                                Thread.Sleep((int)wait);
+                            }
+
+                            lastTouch = Environment.TickCount64;
                         }
 
                         PhoneDispatcher.Main.Invoke(() => Act(verb, name, value));
