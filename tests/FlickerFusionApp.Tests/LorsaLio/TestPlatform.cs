@@ -25,16 +25,13 @@ public static class TestPlatform
 
     public static readonly List<string> Notifications = new();
 
-    static TestPlatform()
+    /// <summary>Installs this platform again, as the stand-in phone's tests install their own.</summary>
+    public static void Init()
     {
         DispatcherProvider.SetCurrent(new InlineDispatcher());
         DependencyService.RegisterSingleton<INotificationService>(new TestNotificationService());
         DependencyService.RegisterSingleton<IApplicationInformation>(new TestApplicationInformation());
         DependencyService.RegisterSingleton<IVerifyInternetConnection>(new TestInternetConnection());
-    }
-
-    public static void Init()
-    {
     }
 
     /// <summary>Shows the page as the window's page of a new application, as a platform would at start.</summary>

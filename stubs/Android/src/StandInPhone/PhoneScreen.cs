@@ -109,7 +109,7 @@ namespace StandInPhone
             return text.ToString();
         }
 
-        /// <summary>Runs one command line; false for quit.</summary>
+        /// <summary>Runs one command line and waits until the app is idle; false for quit.</summary>
         public bool Execute(string line)
         {
             line = line.Trim();
@@ -180,6 +180,7 @@ namespace StandInPhone
                 output.WriteLine("(" + e.Message + ")");
             }
 
+            PhoneDispatcher.Main.WaitUntilIdle();
             return true;
         }
 
