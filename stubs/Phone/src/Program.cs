@@ -56,7 +56,7 @@ namespace StandInPhone.Exe
                 screen.PressButton = flickerDevice.PressButton;
             }
 
-            Install(Path.Combine(AppContext.BaseDirectory, "assets"), Path.Combine(PhoneState.StorageRoot, "assets"));
+            Install(Path.Combine(AppContext.BaseDirectory, "Assets"), Path.Combine(PhoneState.StorageRoot, "assets"));
             Console.WriteLine("Stand-in phone, storage " + PhoneState.StorageRoot);
             Console.WriteLine(PhoneScreen.Help);
             PhoneLauncher.Start(Assembly.Load("FlickerFusionApp.Android"));
