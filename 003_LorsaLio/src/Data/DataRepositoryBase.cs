@@ -38,15 +38,15 @@ namespace LorsaLio.Data
     }
 
     /// <summary>
-    /// Captures the shared connection at construction, so repositories made before ClearConnection
-    /// keep using the old connection.
+    /// The shared connection must exist at construction; each use then reads the current one, so
+    /// repositories follow a ClearConnection (as after a restored backup).
     /// </summary>
     protected DataRepositoryBase()
     {
-      DbConnection = DataHelpers.Connection;
+      _ = DataHelpers.Connection;
     }
 
-    protected SQLiteConnection DbConnection { get; }
+    protected SQLiteConnection DbConnection => DataHelpers.Connection;
 
     public IEnumerable<T> GetAll()
     {
