@@ -6,11 +6,13 @@ using FlickerFusionApp.Database.Export;
 using FlickerFusionApp.Database.Models;
 using FlickerFusionApp.Database.Repositories;
 using FlickerFusionApp.Tests.LorsaLioTests;
+using HarmonyLib;
 using LorsaLio.Data;
 using LorsaLio.Droid;
 using LorsaLio.Droid.Data;
 using LorsaLio.Droid.FileOperations;
 using LorsaLio.FileOperations;
+using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.ApplicationModel.Communication;
 using StandInPhone;
 using Xunit;
@@ -25,6 +27,19 @@ public sealed class ExportTests : IDisposable
     private static readonly TestEmail Mail = new();
     private readonly List<string> reported = new();
     private readonly CultureInfo culture = CultureInfo.CurrentCulture;
+
+    /// <summary>Test-only: storage permission granted, as Android 14 does for the app's own external folder.</summary>
+    static ExportTests()
+    {
+        var check = typeof(Permissions).GetNestedType("BasePlatformPermission").GetMethod(nameof(Permissions.BasePermission.CheckStatusAsync));
+        new Harmony("tests.export.permissions").Patch(check, prefix: new HarmonyMethod(typeof(ExportTests).GetMethod(nameof(Granted), BindingFlags.Static | BindingFlags.NonPublic)));
+    }
+
+    private static bool Granted(ref Task<PermissionStatus> __result)
+    {
+        __result = Task.FromResult(PermissionStatus.Granted);
+        return false;
+    }
 
     public ExportTests()
     {
