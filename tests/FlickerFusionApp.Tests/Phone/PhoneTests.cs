@@ -10,10 +10,24 @@ namespace FlickerFusionApp.Tests.Phone;
 [Collection("LorsaLio")]
 public class PhoneTests
 {
+    /// <summary>
+    /// Other tests register their own services, database and device hub; the phone starts the app
+    /// as a new process would, with none of them.
+    /// </summary>
+    private static void ForgetOtherTestsServices()
+    {
+        LorsaLio.Data.DataHelpers.ClearConnection();
+        new LorsaLio.Droid.Data.SQLiteAndroid().ClearConnection();
+        var flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static;
+        ((System.Collections.IDictionary)typeof(DependencyService).GetField("DependencyImplementations", flags).GetValue(null)).Clear();
+        typeof(FlickerFusionApp.Devices.DeviceManager).GetField("instance", flags).SetValue(null, null);
+    }
+
     [Fact]
     public void SubjectAddedOnTheScreenIsListedAndStoredThenDeletedAfterConfirming()
     {
         PhoneState.StorageRoot = Path.Combine(Path.GetTempPath(), "phone-test-" + Guid.NewGuid().ToString("N"));
+        ForgetOtherTestsServices();
         var screen = new PhoneScreen(TextWriter.Null);
         PhoneLauncher.Start(typeof(FlickerFusionApp.Android.MainApplication).Assembly);
         Assert.Contains("MANAGE SUBJECTS", screen.Render());
