@@ -246,7 +246,10 @@ namespace StandInPhone
                     picker.SelectedIndex = index;
                     break;
                 case Slider slider when verb == "slide":
+                    // A finger drags the thumb: drag started, the value moves, drag completed.
+                    ((ISliderController)slider).SendDragStarted();
                     slider.Value = double.Parse(value, CultureInfo.InvariantCulture);
+                    ((ISliderController)slider).SendDragCompleted();
                     break;
                 case ListView list when verb == "select" || verb == "tap":
                     list.NotifyRowTapped(item.Row, (Cell)item.RowContent);
@@ -342,7 +345,11 @@ namespace StandInPhone
                     if (!string.IsNullOrWhiteSpace(text))
                     {
                         items.Add(new Item(label, text, text, false));
-                        lastText = text;
+                        // A bare number (a slider's end or value) names nothing; the heading before it does.
+                        if (!double.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out _))
+                        {
+                            lastText = text;
+                        }
                     }
 
                     return;
