@@ -1,0 +1,167 @@
+// Test-only wiring: the app's window on the test platform, the flicker device stand-in paired on the
+// stand-in phone, and DevComManagerDroid as the app's IDevComMobileManager (as MainApplication
+// registers it) under a fresh DeviceManager.Instance. One SQLite file serves the whole run.
+using System.Reflection;
+using ElroRia;
+using FlickerFusionApp.Database;
+using FlickerFusionApp.Devices;
+using FlickerFusionApp.Tests.LorsaLioTests;
+using FlickerFusionDeviceStandIn;
+using LorsaLio.Controls;
+using LorsaLio.Data;
+using Microsoft.Maui.Controls.Internals;
+using SQLite;
+using StandInPhone;
+
+namespace FlickerFusionApp.Tests.DeviceTests;
+
+public sealed class DeviceRig : IDisposable
+{
+    private static readonly FieldInfo Singleton = typeof(DeviceManager).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static);
+
+    private static int devices;
+
+    private readonly DevComManagerDroid manager = new();
+
+    private readonly PhoneBluetoothDevice paired;
+
+    public DeviceRig()
+    {
+        TestPlatform.Init();
+        lock (TestPlatform.Notifications)
+        {
+            TestPlatform.Notifications.Clear();
+        }
+        // Essentials' MainThread: whichever thread asks counts as the main thread and runs the work at once.
+        typeof(MainThread).GetMethod("SetCustomImplementation", BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public)
+            .Invoke(null, [(Func<bool>)(() => true), (Action<Action>)(action => action())]);
+        try
+        {
+            _ = DataHelpers.Connection;
+        }
+        catch (Exception)
+        {
+            DependencyService.RegisterSingleton<ISQLite>(new TestSQLite(Path.Combine(Path.GetTempPath(), $"ffa-tasks-{Guid.NewGuid():N}.db3")));
+        }
+        AppDatabaseHelper.CreateDatabaseIfNeeded().Wait();
+        if (DependencyService.Get<IScreenSize>() == null)
+        {
+            DependencyService.RegisterSingleton<IScreenSize>(new Screen());
+        }
+
+        Device = new FlickerFusionDevice(address: $"00:12:02:2A:CD:{Interlocked.Increment(ref devices):X2}");
+        paired = new PhoneBluetoothDevice(Device.Name, Device.Address, true, Device.Connect);
+        lock (PhoneState.BluetoothDevices)
+        {
+            PhoneState.BluetoothDevices.Add(paired);
+        }
+        PhoneState.Reported += Reported;
+        DependencyService.RegisterSingleton<IDevComMobileManager>(manager);
+        Singleton.SetValue(null, null);
+
+        var app = new App();
+        var window = (Window)((IApplication)app).CreateWindow(null);
+        Navigation = (NavigationPage)window.Page;
+        var services = new ServiceCollection();
+        services.AddKeyedSingleton<Func<Page, AlertArguments, Task<bool>>>("Microsoft.Maui.Controls.DisplayAlert", (provider, key) => (sender, arguments) =>
+        {
+            Tell(arguments.Title);
+            return Task.FromResult(TestPlatform.AlertAnswers.TryDequeue(out var answer) && answer);
+        });
+        var context = new MauiContext(services.BuildServiceProvider());
+        window.Handler = new TestHandler(context);
+        Navigation.Handler = new TestHandler(context);
+        Navigation.CurrentPage.Handler = new TestHandler(context);
+    }
+
+    public FlickerFusionDevice Device { get; }
+
+    public NavigationPage Navigation { get; }
+
+    /// <summary>Toasts and alert titles the user was shown, in order.</summary>
+    public List<string> Told { get; } = new();
+
+    public FlickerFusionDeviceManager FlickerFusionManager => DeviceManager.Instance.FlickerFusionManager;
+
+    public FlickerFusionViewModel Connected => DeviceManager.Instance.FlickerFusionDevice;
+
+    public bool WasTold(string text)
+    {
+        lock (Told)
+        {
+            lock (TestPlatform.Notifications)
+            {
+                return Told.Contains(text) || TestPlatform.Notifications.Contains(text);
+            }
+        }
+    }
+
+    /// <summary>Selects the paired device in the list page as the user does; the page closes once connected.</summary>
+    public FlickerFusionViewModel SelectAndConnect()
+    {
+        FlickerFusionManager.SelectAndConnect();
+        FlickerFusionManager.NewlySelectedDevice = FlickerFusionManager.PairedDevices.Single(device => device.BluetoothDevice.Address == Device.Address);
+        Until(() => Connected?.IsConnected == true && Navigation.Navigation.NavigationStack.Count == 1);
+        return Connected;
+    }
+
+    /// <summary>Executes a command as a tap well apart from the last one (commands drop repeats within a second).</summary>
+    public static void Tap(System.Windows.Input.ICommand command)
+    {
+        LorsaLio.ApplicationHelpers.CheckForMultiplePresses(Guid.NewGuid().ToString());
+        command.Execute(null);
+    }
+
+    public static bool Until(Func<bool> condition, int seconds = 8) => SpinWait.SpinUntil(condition, TimeSpan.FromSeconds(seconds));
+
+    public void Dispose()
+    {
+        PhoneState.Reported -= Reported;
+        manager.Stop();
+        lock (PhoneState.BluetoothDevices)
+        {
+            PhoneState.BluetoothDevices.Remove(paired);
+        }
+        Singleton.SetValue(null, null);
+    }
+
+    private void Reported(string kind, string text) => Tell(text);
+
+    private void Tell(string text)
+    {
+        lock (Told)
+        {
+            Told.Add(text);
+        }
+    }
+
+    private sealed class Screen : IScreenSize
+    {
+        public double Width => 400;
+
+        public double Height => 800;
+    }
+
+    private sealed class TestSQLite(string path) : ISQLite
+    {
+        private readonly SQLiteConnection connection = new(path);
+
+        public string DatabaseFullPath => path;
+
+        public Task<SQLiteConnection> GetConnection() => Task.FromResult(connection);
+
+        public Task<SQLiteConnection> GetExternalConnectionIfPresent() => Task.FromResult<SQLiteConnection>(null);
+
+        public Task<List<string>> CopyForEmailing(string tabletAndDateString) => throw new NotSupportedException();
+
+        public Task RestoreBackupDatabase(List<string> backupFileFullPath) => throw new NotSupportedException();
+
+        public void ClearConnection()
+        {
+        }
+
+        public int DeleteExternalDatabaseCopies() => throw new NotSupportedException();
+
+        public void DeleteDatabase() => throw new NotSupportedException();
+    }
+}
