@@ -284,7 +284,8 @@ namespace FlickerFusionApp.Devices
                     }
 
                     ButtonPressed?.Invoke(this, new ButtonPressedEventArgs(buttonPressed, (double)LatestFrequency));
-                    FlashRateReceived?.Invoke(this, (double)LatestFrequency);
+                    // A runner may clear LatestFrequency once it has the press, so the rate is decoded again.
+                    FlashRateReceived?.Invoke(this, CalculateFrequency(payload[1], payload[2]));
                     break;
                 case (int)DevComPassMessages.TimeOut:
                     // A timeout clears the frequency so the display shows "NA".

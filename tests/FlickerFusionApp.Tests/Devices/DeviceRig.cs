@@ -19,11 +19,19 @@ public sealed class DeviceRig : IDisposable
 {
     private static readonly FieldInfo Singleton = typeof(DeviceManager).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static);
 
+    private static readonly TestSQLite Database = new(Path.Combine(Path.GetTempPath(), $"ffa-tasks-{Guid.NewGuid():N}.db3"));
+
     private static int devices;
 
     private readonly DevComManagerDroid manager = new();
 
     private readonly PhoneBluetoothDevice paired;
+
+    static DeviceRig()
+    {
+        // Runners, link workers and the device's timers share the pool; on two cores it would grow too slowly.
+        ThreadPool.SetMinThreads(32, 32);
+    }
 
     public DeviceRig()
     {
@@ -35,14 +43,9 @@ public sealed class DeviceRig : IDisposable
         // Essentials' MainThread: whichever thread asks counts as the main thread and runs the work at once.
         typeof(MainThread).GetMethod("SetCustomImplementation", BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public)
             .Invoke(null, [(Func<bool>)(() => true), (Action<Action>)(action => action())]);
-        try
-        {
-            _ = DataHelpers.Connection;
-        }
-        catch (Exception)
-        {
-            DependencyService.RegisterSingleton<ISQLite>(new TestSQLite(Path.Combine(Path.GetTempPath(), $"ffa-tasks-{Guid.NewGuid():N}.db3")));
-        }
+        // The app's repositories keep the connection they were built with: every rig gives them the same one.
+        DependencyService.RegisterSingleton<ISQLite>(Database);
+        DataHelpers.ClearConnection();
         AppDatabaseHelper.CreateDatabaseIfNeeded().Wait();
         if (DependencyService.Get<IScreenSize>() == null)
         {
@@ -60,6 +63,7 @@ public sealed class DeviceRig : IDisposable
         Singleton.SetValue(null, null);
 
         var app = new App();
+        Application.Current = app;
         var window = (Window)((IApplication)app).CreateWindow(null);
         Navigation = (NavigationPage)window.Page;
         var services = new ServiceCollection();
@@ -123,6 +127,8 @@ public sealed class DeviceRig : IDisposable
             PhoneState.BluetoothDevices.Remove(paired);
         }
         Singleton.SetValue(null, null);
+        // An error the app caught (e.g. on the device's thread) opens Contact Support.
+        Xunit.Assert.DoesNotContain(Navigation.Navigation.NavigationStack, page => page is Pages.ContactSupportPage);
     }
 
     private void Reported(string kind, string text) => Tell(text);

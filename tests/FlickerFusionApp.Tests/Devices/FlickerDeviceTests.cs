@@ -24,11 +24,11 @@ public sealed class FlickerDeviceTests : IDisposable
 
         Assert.Equal(("12022ABC", "Connected"), (device.SerialString, device.ConnectionStatus));
         Assert.True(rig.Device.IsLinked);
-        Assert.Equal((rig.Device.Address, "12022ABC"), (StoredDeviceRepository.Instance.RetrieveMostRecentDevice().DeviceAddress, StoredDeviceRepository.Instance.RetrieveMostRecentDevice().DeviceSerialNumber));
+        Assert.Contains(StoredDeviceRepository.Instance.GetAll(), stored => (stored.DeviceAddress, stored.DeviceSerialNumber) == (rig.Device.Address, "12022ABC"));
         rig.FlickerFusionManager.SelectAndConnect();
         Assert.True(rig.WasTold("Already Connected"));
 
-        // The next start preselects the stored device, not connected.
+        // The next start preselects the most recently stored device, not connected.
         var restarted = new FlickerFusionDeviceManager();
         restarted.SetToStoredDevice();
         Assert.Equal(("12022ABC", false), (restarted.CurrentSelectedDevice.SerialString, restarted.CurrentSelectedDevice.IsConnected));
