@@ -105,7 +105,7 @@ public sealed class DeviceRig : IDisposable
     {
         FlickerFusionManager.SelectAndConnect();
         FlickerFusionManager.NewlySelectedDevice = FlickerFusionManager.PairedDevices.Single(device => device.BluetoothDevice.Address == Device.Address);
-        Until(() => Connected?.IsConnected == true && Navigation.Navigation.NavigationStack.Count == 1);
+        Xunit.Assert.True(Until(() => Connected?.IsConnected == true && Navigation.CurrentPage is not Pages.DeviceListPage.DeviceListPage));
         return Connected;
     }
 
