@@ -16,9 +16,9 @@ public class PhoneTests
     /// </summary>
     private static void ForgetOtherTestsServices()
     {
-        LorsaLio.Data.DataHelpers.ClearConnection();
         new LorsaLio.Droid.Data.SQLiteAndroid().ClearConnection();
         var flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static;
+        typeof(LorsaLio.Data.DataHelpers).GetField("connection", flags).SetValue(null, null);
         ((System.Collections.IDictionary)typeof(DependencyService).GetField("DependencyImplementations", flags).GetValue(null)).Clear();
         typeof(FlickerFusionApp.Devices.DeviceManager).GetField("instance", flags).SetValue(null, null);
     }
