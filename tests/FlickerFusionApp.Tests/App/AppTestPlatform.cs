@@ -54,14 +54,14 @@ public static class AppTestPlatform
         return navigationPage;
     }
 
-    private sealed class TestScreen : IScreenSize
+    internal sealed class TestScreen : IScreenSize
     {
         public double Width => 400;
 
         public double Height => 800;
     }
 
-    private sealed class TestSQLite(string path) : ISQLite
+    internal sealed class TestSQLite(string path) : ISQLite
     {
         private readonly SQLiteConnection connection = new(path);
 

@@ -19,7 +19,7 @@ public sealed class DeviceRig : IDisposable
 {
     private static readonly FieldInfo Singleton = typeof(DeviceManager).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static);
 
-    private static readonly TestSQLite Database = new(Path.Combine(Path.GetTempPath(), $"ffa-tasks-{Guid.NewGuid():N}.db3"));
+    private static readonly AppTests.AppTestPlatform.TestSQLite Database = new(Path.Combine(Path.GetTempPath(), $"ffa-tasks-{Guid.NewGuid():N}.db3"));
 
     private static int devices;
 
@@ -49,7 +49,7 @@ public sealed class DeviceRig : IDisposable
         AppDatabaseHelper.CreateDatabaseIfNeeded().Wait();
         if (DependencyService.Get<IScreenSize>() == null)
         {
-            DependencyService.RegisterSingleton<IScreenSize>(new Screen());
+            DependencyService.RegisterSingleton<IScreenSize>(new AppTests.AppTestPlatform.TestScreen());
         }
 
         Device = new FlickerFusionDevice(address: $"00:12:02:2A:CD:{Interlocked.Increment(ref devices):X2}");
@@ -139,35 +139,5 @@ public sealed class DeviceRig : IDisposable
         {
             Told.Add(text);
         }
-    }
-
-    private sealed class Screen : IScreenSize
-    {
-        public double Width => 400;
-
-        public double Height => 800;
-    }
-
-    private sealed class TestSQLite(string path) : ISQLite
-    {
-        private readonly SQLiteConnection connection = new(path);
-
-        public string DatabaseFullPath => path;
-
-        public Task<SQLiteConnection> GetConnection() => Task.FromResult(connection);
-
-        public Task<SQLiteConnection> GetExternalConnectionIfPresent() => Task.FromResult<SQLiteConnection>(null);
-
-        public Task<List<string>> CopyForEmailing(string tabletAndDateString) => throw new NotSupportedException();
-
-        public Task RestoreBackupDatabase(List<string> backupFileFullPath) => throw new NotSupportedException();
-
-        public void ClearConnection()
-        {
-        }
-
-        public int DeleteExternalDatabaseCopies() => throw new NotSupportedException();
-
-        public void DeleteDatabase() => throw new NotSupportedException();
     }
 }

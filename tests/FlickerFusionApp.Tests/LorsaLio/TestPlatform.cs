@@ -2,6 +2,8 @@
 // actions inline (timers on System.Threading.Timer), handlers that make pages, the navigation page
 // and the window count as shown (the navigation page's handler finishes each push and pop at once),
 // and alert answers given through MAUI's keyed delegate "Microsoft.Maui.Controls.DisplayAlert".
+// The handlers are the stand-in phone's.
+global using TestHandler = StandInPhone.PhoneHandler;
 using System.Collections.Concurrent;
 using LorsaLio.ContactSupport;
 using LorsaLio.NotificationService;
@@ -91,51 +93,6 @@ public static class TestPlatform
     private sealed class TestInternetConnection : IVerifyInternetConnection
     {
         public bool IsInternetConnected => true;
-    }
-}
-
-/// <summary>A handler without a platform view; a navigation page's handler completes navigation at once.</summary>
-public sealed class TestHandler(IMauiContext context) : IViewHandler
-{
-    public IMauiContext MauiContext { get; private set; } = context;
-
-    public IElement VirtualView { get; private set; }
-
-    IView IViewHandler.VirtualView => VirtualView as IView;
-
-    public object PlatformView => null;
-
-    public object ContainerView => null;
-
-    public bool HasContainer { get; set; }
-
-    public void SetMauiContext(IMauiContext mauiContext) => MauiContext = mauiContext;
-
-    public void SetVirtualView(IElement view) => VirtualView = view;
-
-    public void UpdateValue(string property)
-    {
-    }
-
-    public void Invoke(string command, object args = null)
-    {
-        if (command == nameof(IStackNavigation.RequestNavigation) && VirtualView is IStackNavigation navigation)
-        {
-            var request = (NavigationRequest)args;
-            foreach (var page in request.NavigationStack.OfType<Page>().Where(page => page.Handler == null))
-            {
-                page.Handler = new TestHandler(MauiContext);
-            }
-            navigation.NavigationFinished(request.NavigationStack);
-        }
-    }
-
-    public void DisconnectHandler() => VirtualView = null;
-
-    public Size GetDesiredSize(double widthConstraint, double heightConstraint) => Size.Zero;
-
-    public void PlatformArrange(Rect frame)
-    {
     }
 }
 
