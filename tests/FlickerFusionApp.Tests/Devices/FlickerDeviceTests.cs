@@ -47,8 +47,8 @@ public sealed class FlickerDeviceTests : IDisposable
 
         TestPlatform.AlertAnswers.Enqueue(true);
         DeviceRig.Tap(rig.FlickerFusionManager.DeviceConnectCommandPassthrough);
-        Assert.True(DeviceRig.Until(() => !device.IsConnected && !rig.Device.IsLinked));
-        Assert.Equal("Disconnected", device.ConnectionStatus);
+        Assert.True(DeviceRig.Until(() => device.ConnectionStatus == "Disconnected" && !rig.Device.IsLinked));
+        Assert.False(device.IsConnected);
         Assert.Equal(2, rig.Told.Count(told => told == "Confirm Disconnect"));
     }
 

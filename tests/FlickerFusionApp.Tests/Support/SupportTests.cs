@@ -128,6 +128,8 @@ public sealed class SupportTests : IDisposable
 
         Assert.Equal("Thank you. Your report has been sent to support.", Submit(viewModel, "Ann"));
         Assert.StartsWith("RptError|", Assert.Single(Received())["ReportTags"]);
+        // The page is left once the user has been told.
+        TestPlatform.WaitUntil(() => navigationPage.CurrentPage == navigationPage.RootPage);
         Assert.Same(navigationPage.RootPage, navigationPage.CurrentPage);
     }
 
