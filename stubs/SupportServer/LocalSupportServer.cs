@@ -14,8 +14,8 @@ namespace SupportServer
 {
     public sealed class LocalSupportServer : IDisposable
     {
-        public const string PathChallenge = "/ContactSupport/Submit/Challenge";
-        public const string PathSubmit    = "/ContactSupport/Submit/SubmitReport";
+        private const string PathChallenge = "/ContactSupport/Submit/Challenge";
+        private const string PathSubmit    = "/ContactSupport/Submit/SubmitReport";
 
         private readonly ConcurrentDictionary<string, ChallengeToken> myIssuedTokens = new ConcurrentDictionary<string, ChallengeToken>();
         private WebApplication myApp;
@@ -32,7 +32,7 @@ namespace SupportServer
         /// <summary>The address the server listens on once started (with the real port when started on port 0).</summary>
         public string Url { get; private set; }
 
-        public TextWriter Log { get; }
+        private TextWriter Log { get; }
 
         /// <summary>Starts on http://127.0.0.1:port; port 0 takes a free port (see <see cref="Url"/>).</summary>
         public void Start(int port)

@@ -10,14 +10,15 @@ namespace FlickerFusionApp.Tasks;
 public partial class SingleTaskSettingContentView : ContentView
 {
     /// <summary>
-    /// One-way: the sources are display strings; each change is copied to the value label.
+    /// Two-way by default, so a picker or editor bound to ValueText can both push and receive the
+    /// value; each change is copied to the value label.
     /// </summary>
     public static readonly BindableProperty ValueTextProperty = BindableProperty.Create(
         nameof(ValueText),
         typeof(string),
         typeof(SingleTaskSettingContentView),
         defaultValue: "NA",
-        defaultBindingMode: BindingMode.OneWay,
+        defaultBindingMode: BindingMode.TwoWay,
         propertyChanged: (bindable, oldValue, newValue) => ((SingleTaskSettingContentView)bindable).ValueLabel.Text = (string)newValue
     );
 

@@ -31,7 +31,11 @@ namespace LorsaLio.Controls
         public static readonly BindableProperty SelectedItemProperty =
             BindableProperty.Create("SelectedItem", typeof(IAutoCompleteSearchObject), typeof(AutoCompleteView), null, BindingMode.OneWay, propertyChanged: SelectedItemChanged);
 
-        public static readonly BindableProperty ShowSearchButtonProperty =
+        /// <summary>
+        /// The property is registered as "ShowSearchButton". Bindings and styles must use that
+        /// name, not the field name.
+        /// </summary>
+        public static readonly BindableProperty ShowSearchProperty =
             BindableProperty.Create("ShowSearchButton", typeof(bool), typeof(AutoCompleteView), true, BindingMode.OneWay, propertyChanged: ShowSearchChanged);
 
         public static readonly BindableProperty SuggestionsProperty =
@@ -122,10 +126,10 @@ namespace LorsaLio.Controls
         {
             get
             {
-                return (bool)GetValue(AutoCompleteView.ShowSearchButtonProperty);
+                return (bool)GetValue(AutoCompleteView.ShowSearchProperty);
             }
 
-            set => SetValue(AutoCompleteView.ShowSearchButtonProperty, value);
+            set => SetValue(AutoCompleteView.ShowSearchProperty, value);
         }
 
         /// <summary>

@@ -35,8 +35,6 @@ namespace ElroRia
             this.device = device;
         }
 
-        public string Address => device.Address;
-
         /// <summary>
         /// Opens the link in the background.
         /// </summary>

@@ -17,10 +17,6 @@ namespace ElroRia
         private Context receiverContext;
         private int nextKey;
 
-        public DevComManagerDroid()
-        {
-        }
-
         public event EventHandler<MobileBluetoothDevice> DeviceDiscovered;
 
         public event EventHandler DiscoveryFinished;

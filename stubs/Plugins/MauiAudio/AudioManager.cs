@@ -12,11 +12,9 @@ namespace Plugin.Maui.Audio
         IAudioPlayer CreatePlayer(Stream audioStream);
     }
 
-    public interface IAudioPlayer : IDisposable
+    public interface IAudioPlayer
     {
         double Volume { get; set; }
-
-        bool IsPlaying { get; }
 
         void Play();
 
@@ -56,23 +54,14 @@ namespace Plugin.Maui.Audio
                 set => volume = Math.Clamp(value, 0, 1);
             }
 
-            public bool IsPlaying { get; private set; }
-
             public void Play()
             {
-                IsPlaying = true;
                 PhoneState.Report("sound", string.Format(CultureInfo.InvariantCulture,
                     "{0} ({1} bytes) at volume {2:0.###}", name, length, volume));
             }
 
             public void Stop()
             {
-                IsPlaying = false;
-            }
-
-            public void Dispose()
-            {
-                IsPlaying = false;
             }
         }
     }

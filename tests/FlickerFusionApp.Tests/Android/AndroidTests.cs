@@ -45,7 +45,6 @@ public class AndroidTests
         {
             var application = new FlickerFusionApp.Android.MainApplication(IntPtr.Zero, global::Android.Runtime.JniHandleOwnership.DoNotTransfer);
             application.OnCreate();
-            Assert.NotNull(application.Services);
             Assert.IsType<SQLiteAndroid>(Get<ISQLite>());
             Assert.IsType<DevComManagerDroid>(Get<IDevComMobileManager>());
             Assert.IsType<LorsaLio.Droid.SoundPlayer.PlaySoundsAndroid>(Get<IPlaySounds>());

@@ -1,5 +1,5 @@
 // Test-only wiring of the app on the test platform of the LorsaLio tests: one SQLite file for the
-// whole run (the app's repositories keep the connection they were built with), a test
+// whole run (made current again by Init: the app's repositories read the current one), a test
 // IDevComMobileManager in DependencyService before DeviceManager.Instance is first built, and the
 // App as the current application so its resources are found.
 using ElroRia;

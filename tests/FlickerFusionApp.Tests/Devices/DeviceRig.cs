@@ -43,7 +43,7 @@ public sealed class DeviceRig : IDisposable
         // Essentials' MainThread: whichever thread asks counts as the main thread and runs the work at once.
         typeof(MainThread).GetMethod("SetCustomImplementation", BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public)
             .Invoke(null, [(Func<bool>)(() => true), (Action<Action>)(action => action())]);
-        // The app's repositories keep the connection they were built with: every rig gives them the same one.
+        // The app's repositories read the current shared connection: every rig makes this one current.
         DependencyService.RegisterSingleton<ISQLite>(Database);
         DataHelpers.ClearConnection();
         AppDatabaseHelper.CreateDatabaseIfNeeded().Wait();

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace FlickerFusionApp.Tests.DeviceTests;
 
-/// <summary>Issue 10: the app's device classes with DevComManagerDroid and the device stand-in on the phone.</summary>
+/// <summary>The app's device classes with DevComManagerDroid and the device stand-in on the phone.</summary>
 [Collection("LorsaLio")]
 public sealed class FlickerDeviceTests : IDisposable
 {

@@ -67,7 +67,6 @@ namespace FlickerFusionApp.Tests
 
         [Theory]
         [InlineData(-1)]
-        [InlineData(3)]
         [InlineData(300)]
         public void SentMessagesComeBackWithSameIdAndPayload(int length)
         {

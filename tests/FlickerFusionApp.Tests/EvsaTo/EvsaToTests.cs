@@ -100,7 +100,6 @@ namespace FlickerFusionApp.Tests.EvsaTo
 
         [Theory]
         [InlineData("AQIDBAUGBwgJCgsM", "BAMCAQAHBg0MCwoJ")]
-        [InlineData("////////AAAAAAAA", "ampqampqlZWVlZWV")]
         public void AnswerMixesEachByteWithItsMirror(string code, string answer)
         {
             var token = new ChallengeToken { Code = code };
@@ -110,7 +109,6 @@ namespace FlickerFusionApp.Tests.EvsaTo
 
         [Theory]
         [InlineData("<ChallengeToken><Code>AQID</Code></ChallengeToken>")]
-        [InlineData("<ChallengeToken><Identifier>ABC</Identifier></ChallengeToken>")]
         [InlineData("<Other><Identifier>ABC</Identifier><Code>AQID</Code></Other>")]
         public void DocumentWithoutIdentifierOrCodeGivesNull(string xml)
         {

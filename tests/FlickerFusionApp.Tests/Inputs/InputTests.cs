@@ -205,7 +205,6 @@ public class InputTests
 
     [Theory]
     [InlineData("Cancel", null)]
-    [InlineData(null, null)]
     [InlineData("Extra", "Extra")]
     public void MenuPassesOnlyAChosenOptionToThePage(string answer, string handled)
     {

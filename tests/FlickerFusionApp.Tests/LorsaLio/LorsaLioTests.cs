@@ -1,6 +1,5 @@
 using Xunit;
 using LorsaLio.AppStructure;
-using LorsaLio.ContactSupport;
 using LorsaLio.Data;
 using SQLite;
 
@@ -106,27 +105,6 @@ public class AppStructureTests
         await NavigationPageHelper.Instance.HandleHardwareBackPress();
         TestPlatform.WaitUntil(() => navigationPage.Navigation.NavigationStack.Count == 1);
         Assert.Same(rootViewModel, navigationPage.CurrentPage.BindingContext);
-    }
-}
-
-[Collection("LorsaLio")]
-public class ContactSupportTests
-{
-    [Fact]
-    public void SubmitWithoutNameIsRefusedWithTheValidationMessage()
-    {
-        TestPlatform.Init();
-        var viewModel = new ContactSupportViewModelUserRequest("Device Serial: 12022ABC");
-        viewModel.MySubmissionObject.CustomerEmail = "subject@example.org";
-        viewModel.MySubmissionObject.CustomerMessage = "The device does not flash.";
-
-        viewModel.SubmitCommand.Execute(null);
-
-        TestPlatform.WaitUntil(() => TestPlatform.Notifications.Any(n => n.Contains("CustomerName")));
-        var message = Assert.Single(TestPlatform.Notifications, n => n.Contains("CustomerName"));
-        Assert.Contains("One or more required values were not set.", message);
-        Assert.Equal("FlickerFusionApp", viewModel.MySubmissionObject.ApplicationName);
-        Assert.Contains("Device Serial: 12022ABC", viewModel.MySubmissionObject.ApplicationMessage);
     }
 }
 

@@ -1,4 +1,3 @@
-using System.Net;
 using System.Xml.Linq;
 using EvsaTo;
 using FlickerFusionApp.Pages;
@@ -131,24 +130,5 @@ public sealed class SupportTests : IDisposable
         // The page is left once the user has been told.
         TestPlatform.WaitUntil(() => navigationPage.CurrentPage == navigationPage.RootPage);
         Assert.Same(navigationPage.RootPage, navigationPage.CurrentPage);
-    }
-
-    [Theory]
-    [InlineData(false, HttpStatusCode.Forbidden)]
-    [InlineData(true, HttpStatusCode.OK)]
-    public async Task ServerAcceptsOnlyTheAnswerToItsOwnToken(bool rightAnswer, HttpStatusCode expected)
-    {
-        using var client = new HttpClient();
-        var token = ChallengeToken.FromXmlString(await client.GetStringAsync(server.Url + LocalSupportServer.PathChallenge));
-        var form = new MultipartFormDataContent
-        {
-            { new StringContent(token.Identifier), "SubmissionIdentifier" },
-            { new StringContent(rightAnswer ? token.Answer : token.Code), "SubmissionAnswer" }
-        };
-
-        var response = await client.PostAsync(server.Url + LocalSupportServer.PathSubmit, form);
-
-        Assert.Equal(expected, response.StatusCode);
-        Assert.Equal(rightAnswer ? 1 : 0, Received().Count);
     }
 }

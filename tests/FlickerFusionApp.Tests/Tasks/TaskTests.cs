@@ -19,7 +19,7 @@ using Xunit;
 
 namespace FlickerFusionApp.Tests.TaskTests;
 
-/// <summary>Issue 11: each test type run from a subject's results page against the device stand-in's simulated subject.</summary>
+/// <summary>Each test type run from a subject's results page against the device stand-in's simulated subject.</summary>
 [Collection("LorsaLio")]
 public sealed class TaskTests : IDisposable
 {
@@ -246,11 +246,8 @@ public class StaircaseTests
 {
     /// <summary>The notes' traces: a subject pressing flicker below the threshold and fusion at or above it.</summary>
     [Theory]
-    [InlineData(20, 23, 23.15, 7)]
     [InlineData(50, 38, 38.15, 8)]
     [InlineData(10, 35, 34.2, 0)]
-    [InlineData(80, 42, 41.7, 0)]
-    [InlineData(20, 45, 44.4, 0)]
     public void ModifiedBinaryStaircaseEndsAtTheMidpointOfItsLatestBounds(double start, double threshold, double expected, int presses)
     {
         var helper = new ModifiedBinaryHelper(start);

@@ -38,7 +38,6 @@ public class AdaptiveTaskRunner: TaskRunnerBase
         // Subscribe before flashing starts so no press is missed; TaskCleanup unsubscribes on both
         // exit paths.
         Device.ButtonPressed += HandleButtonPress;
-        Device.TimeOutReceived += HandleTimeOutReceived;
 
         Device.StartFlashing(adaptiveTaskSettings);
 
@@ -82,6 +81,5 @@ public class AdaptiveTaskRunner: TaskRunnerBase
     {
         Device.StopFlashing(false);
         Device.ButtonPressed -= HandleButtonPress;
-        Device.TimeOutReceived -= HandleTimeOutReceived;
     }
 }

@@ -59,7 +59,6 @@ public class SelfControlTaskRunner : TaskRunnerBase
 
         Device.ButtonPressed += HandleButtonPress;
         Device.FlashRateReceived += HandleFlashRateReceived;
-        Device.TimeOutReceived += HandleTimeOutReceived;
         testInProgress = true;
         
         Device.StartFlashing(taskSettings);
@@ -185,9 +184,8 @@ public class SelfControlTaskRunner : TaskRunnerBase
 
     private void TaskCleanup()
     {
+        // FlashRateReceived stays subscribed; only the button handler is removed.
         Device.StopFlashing(false);
         Device.ButtonPressed -= HandleButtonPress;
-        Device.FlashRateReceived -= HandleFlashRateReceived;
-        Device.TimeOutReceived -= HandleTimeOutReceived;
     }
 }

@@ -50,8 +50,6 @@ namespace Google.Android.Material.Snackbar
 
         public View View { get; }
 
-        public int Duration { get; private set; }
-
         public static Snackbar Make(View view, string text, int duration)
         {
             if (view == null)
@@ -59,7 +57,7 @@ namespace Google.Android.Material.Snackbar
                 throw new Java.Lang.IllegalArgumentException("No suitable parent found from the given view. Please provide a valid view.");
             }
 
-            return new Snackbar(view, text) { Duration = duration };
+            return new Snackbar(view, text);
         }
 
         public void Show()

@@ -34,10 +34,7 @@ namespace Android.App
     {
         public UsesPermissionAttribute(string name)
         {
-            Name = name;
         }
-
-        public string Name { get; }
     }
 
     public enum Result
@@ -160,26 +157,12 @@ namespace Android.App
 
     public class DialogClickEventArgs : EventArgs
     {
-        public DialogClickEventArgs(int which)
-        {
-            Which = which;
-        }
-
-        public int Which { get; }
     }
 
     public class Dialog : Java.Lang.Object
     {
-        public bool IsShowing { get; private set; }
-
         public virtual void Show()
         {
-            IsShowing = true;
-        }
-
-        public void Dismiss()
-        {
-            IsShowing = false;
         }
     }
 
@@ -223,7 +206,6 @@ namespace Android.App
 
         private void Dismissed()
         {
-            Dismiss();
             lock (PhoneState.ShownDialogs)
             {
                 PhoneState.ShownDialogs.Remove(this);
@@ -257,15 +239,10 @@ namespace Android.App
                 button.Click += (sender, e) =>
                 {
                     dialog.Dismissed();
-                    handler?.Invoke(dialog, new DialogClickEventArgs(ButtonPositive));
+                    handler?.Invoke(dialog, new DialogClickEventArgs());
                 };
                 dialog.buttons[ButtonPositive] = button;
                 return this;
-            }
-
-            public AlertDialog Create()
-            {
-                return dialog;
             }
 
             public AlertDialog Show()

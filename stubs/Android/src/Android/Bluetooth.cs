@@ -13,11 +13,6 @@ using StandInPhone;
 
 namespace Android.Bluetooth
 {
-    public sealed class BluetoothManager : Java.Lang.Object
-    {
-        public BluetoothAdapter Adapter => BluetoothAdapter.DefaultAdapter;
-    }
-
     /// <summary>
     /// The phone's adapter: enabled unless PhoneState.BluetoothEnabled is false; its paired devices
     /// are PhoneState.BluetoothDevices marked Bonded; discovery finds the others.
@@ -25,9 +20,7 @@ namespace Android.Bluetooth
     public sealed class BluetoothAdapter : Java.Lang.Object
     {
         public const string ActionDiscoveryFinished = "android.bluetooth.adapter.action.DISCOVERY_FINISHED";
-        public const string ActionDiscoveryStarted = "android.bluetooth.adapter.action.DISCOVERY_STARTED";
         public const string ActionRequestEnable = "android.bluetooth.adapter.action.REQUEST_ENABLE";
-        public const string ActionStateChanged = "android.bluetooth.adapter.action.STATE_CHANGED";
 
         /// <summary>How long the inquiry takes to hear each device, and to end.</summary>
         private static readonly TimeSpan InquiryStep = TimeSpan.FromMilliseconds(300);
@@ -59,7 +52,7 @@ namespace Android.Bluetooth
         }
 
         /// <summary>
-        /// Starts an inquiry in the background: DISCOVERY_STARTED, FOUND for each device in reach
+        /// Starts an inquiry in the background: FOUND for each device in reach
         /// that is not paired, then DISCOVERY_FINISHED (also after CancelDiscovery).
         /// </summary>
         public bool StartDiscovery()
@@ -111,7 +104,6 @@ namespace Android.Bluetooth
         private void Discover(CancellationTokenSource started)
         {
             Context context = Android.App.Application.Context;
-            context.SendBroadcast(new Intent(ActionDiscoveryStarted));
             foreach (PhoneBluetoothDevice device in PhoneState.Devices().Where(d => !d.Bonded))
             {
                 if (started.Token.WaitHandle.WaitOne(InquiryStep))
@@ -146,8 +138,6 @@ namespace Android.Bluetooth
     /// <summary>A remote device by address; what it is comes from PhoneState.BluetoothDevices.</summary>
     public sealed class BluetoothDevice : Java.Lang.Object
     {
-        public const string ActionAclDisconnected = "android.bluetooth.device.action.ACL_DISCONNECTED";
-        public const string ActionBondStateChanged = "android.bluetooth.device.action.BOND_STATE_CHANGED";
         public const string ActionFound = "android.bluetooth.device.action.FOUND";
         public const string ExtraDevice = "android.bluetooth.device.extra.DEVICE";
 
@@ -164,11 +154,6 @@ namespace Android.Bluetooth
         public Bond BondState => PhoneState.FindDevice(Address)?.Bonded == true ? Bond.Bonded : Bond.None;
 
         public BluetoothSocket CreateRfcommSocketToServiceRecord(UUID uuid)
-        {
-            return new BluetoothSocket(this);
-        }
-
-        public BluetoothSocket CreateInsecureRfcommSocketToServiceRecord(UUID uuid)
         {
             return new BluetoothSocket(this);
         }
@@ -192,7 +177,7 @@ namespace Android.Bluetooth
     /// <summary>
     /// An RFCOMM socket. Connect opens the device's link (PhoneBluetoothDevice.Connect);
     /// InputStream reads what the device sends, OutputStream writes to it. A link the device
-    /// closes, or Close, ends the connection and broadcasts ACL_DISCONNECTED; reads and writes
+    /// closes, or Close, ends the connection; reads and writes
     /// then fail with an IOException, as on Android.
     /// </summary>
     public sealed class BluetoothSocket : Java.Lang.Object
@@ -202,7 +187,6 @@ namespace Android.Bluetooth
         private readonly object gate = new object();
         private Stream link;
         private bool closed;
-        private bool disconnectSent;
 
         internal BluetoothSocket(BluetoothDevice device)
         {
@@ -216,17 +200,6 @@ namespace Android.Bluetooth
         public Stream InputStream { get; }
 
         public Stream OutputStream { get; }
-
-        public bool IsConnected
-        {
-            get
-            {
-                lock (gate)
-                {
-                    return link != null && !closed;
-                }
-            }
-        }
 
         public void Connect()
         {
@@ -287,10 +260,6 @@ namespace Android.Bluetooth
             }
 
             open?.Dispose();
-            if (open != null)
-            {
-                Disconnected();
-            }
         }
 
         protected override void Dispose(bool disposing)
@@ -330,23 +299,6 @@ namespace Android.Bluetooth
             }
 
             link.Dispose();
-            Disconnected();
-        }
-
-        private void Disconnected()
-        {
-            lock (gate)
-            {
-                if (disconnectSent)
-                {
-                    return;
-                }
-
-                disconnectSent = true;
-            }
-
-            Android.App.Application.Context.SendBroadcast(new Intent(BluetoothDevice.ActionAclDisconnected)
-                .PutExtra(BluetoothDevice.ExtraDevice, RemoteDevice));
         }
 
         private sealed class SocketStream : Stream

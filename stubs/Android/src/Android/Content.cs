@@ -12,7 +12,6 @@ namespace Android.Content
 {
     public class Context : Java.Lang.Object
     {
-        public const string BluetoothService = "bluetooth";
         public const string ConnectivityService = "connectivity";
 
         public Context()
@@ -32,8 +31,6 @@ namespace Android.Content
         /// <summary>The app's private folder: data/ of the phone's storage.</summary>
         public virtual Java.IO.File FilesDir => new Java.IO.File(PhoneState.Folder("data"));
 
-        public virtual Java.IO.File CacheDir => new Java.IO.File(PhoneState.Folder("cache"));
-
         /// <summary>external/ of the phone's storage, or its subfolder of the given type.</summary>
         public virtual Java.IO.File GetExternalFilesDir(string type)
         {
@@ -48,8 +45,6 @@ namespace Android.Content
             {
                 case ConnectivityService:
                     return new Android.Net.ConnectivityManager();
-                case BluetoothService:
-                    return new Android.Bluetooth.BluetoothManager();
                 default:
                     return null;
             }
@@ -194,17 +189,13 @@ namespace Android.Content
 
         public string Type { get; private set; }
 
-        public ActivityFlags Flags { get; private set; }
-
         public Intent SetFlags(ActivityFlags flags)
         {
-            Flags = flags;
             return this;
         }
 
         public Intent AddFlags(ActivityFlags flags)
         {
-            Flags |= flags;
             return this;
         }
 
@@ -313,16 +304,13 @@ namespace Android.Content.Res
 
     public sealed class ColorStateList : Java.Lang.Object
     {
-        private ColorStateList(int defaultColor)
+        private ColorStateList()
         {
-            DefaultColor = defaultColor;
         }
-
-        public int DefaultColor { get; }
 
         public static ColorStateList ValueOf(int color)
         {
-            return new ColorStateList(color);
+            return new ColorStateList();
         }
     }
 

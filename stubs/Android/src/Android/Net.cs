@@ -27,9 +27,7 @@ namespace Android.Net
 
         public ConnectivityType Type { get; }
 
-        public bool IsConnected => true;
-
-        public bool IsConnectedOrConnecting => IsConnected;
+        public bool IsConnectedOrConnecting => true;
     }
 
     public sealed class Uri : Java.Lang.Object

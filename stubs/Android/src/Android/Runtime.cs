@@ -48,11 +48,7 @@ namespace Android
     {
         public static class Permission
         {
-            public const string AccessFineLocation = "android.permission.ACCESS_FINE_LOCATION";
             public const string Bluetooth = "android.permission.BLUETOOTH";
-            public const string BluetoothAdmin = "android.permission.BLUETOOTH_ADMIN";
-            public const string BluetoothConnect = "android.permission.BLUETOOTH_CONNECT";
-            public const string BluetoothScan = "android.permission.BLUETOOTH_SCAN";
         }
     }
 

@@ -133,19 +133,12 @@ namespace Android.Widget
 
         public InputTypes InputType { get; set; } = InputTypes.ClassText;
 
-        public int MaxLines { get; private set; } = int.MaxValue;
-
-        /// <summary>In pixels, as Android keeps it.</summary>
-        public float TextSize { get; private set; } = 14 * Resources.System.DisplayMetrics.Density;
-
         public void SetMaxLines(int maxLines)
         {
-            MaxLines = maxLines;
         }
 
         public void SetTextSize(ComplexUnitType unit, float size)
         {
-            TextSize = unit == ComplexUnitType.Px ? size : size * Resources.System.DisplayMetrics.Density;
         }
     }
 
@@ -155,16 +148,12 @@ namespace Android.Widget
         {
         }
 
-        public int SelectionStart { get; private set; }
-
         public void SetSelection(int index)
         {
             if (index < 0 || index > Text.Length)
             {
                 throw new Java.Lang.IndexOutOfBoundsException("setSelection(" + index + ") out of bounds");
             }
-
-            SelectionStart = index;
         }
     }
 
@@ -174,13 +163,10 @@ namespace Android.Widget
         {
         }
 
-        public bool AllCaps { get; private set; } = true;
-
         public event EventHandler Click;
 
         public void SetAllCaps(bool allCaps)
         {
-            AllCaps = allCaps;
         }
 
         public bool PerformClick()
@@ -291,14 +277,8 @@ namespace Android.Graphics.Drawables
 {
     public class Drawable : Java.Lang.Object
     {
-        public Color? FilterColor { get; private set; }
-
-        public PorterDuff.Mode FilterMode { get; private set; }
-
         public void SetColorFilter(Color color, PorterDuff.Mode mode)
         {
-            FilterColor = color;
-            FilterMode = mode;
         }
     }
 
@@ -306,9 +286,6 @@ namespace Android.Graphics.Drawables
     {
         public ColorDrawable(Color color)
         {
-            Color = color;
         }
-
-        public Color Color { get; }
     }
 }

@@ -18,14 +18,11 @@ namespace Microsoft.Maui
 
         public static MauiApplication Current { get; private set; }
 
-        public IServiceProvider Services { get; private set; }
-
         /// <summary>Builds the MAUI app, as Android's start of the application does.</summary>
         public override void OnCreate()
         {
             Current = this;
-            Services = CreateMauiApp().Services;
-            StandInPhone.PhoneWindow.AttachApplication(Services);
+            StandInPhone.PhoneWindow.AttachApplication(CreateMauiApp().Services);
             base.OnCreate();
         }
 

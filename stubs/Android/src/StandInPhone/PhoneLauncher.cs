@@ -11,8 +11,6 @@ namespace StandInPhone
 {
     public static class PhoneLauncher
     {
-        public static Application Application { get; private set; }
-
         public static Activity Activity { get; private set; }
 
         /// <summary>True once the activity has finished (the app closed).</summary>
@@ -33,8 +31,8 @@ namespace StandInPhone
             Type activityType = types.Single(t => typeof(Activity).IsAssignableFrom(t) && t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true);
             main.Invoke(() =>
             {
-                Application = (Application)Activator.CreateInstance(applicationType, IntPtr.Zero, JniHandleOwnership.DoNotTransfer);
-                Application.OnCreate();
+                var application = (Application)Activator.CreateInstance(applicationType, IntPtr.Zero, JniHandleOwnership.DoNotTransfer);
+                application.OnCreate();
                 Activity = (Activity)Activator.CreateInstance(activityType);
                 new Instrumentation().CallActivityOnCreate(Activity, new Bundle());
             });
