@@ -34,6 +34,8 @@ public static class TestPlatform
         DependencyService.RegisterSingleton<INotificationService>(new TestNotificationService());
         DependencyService.RegisterSingleton<IApplicationInformation>(new TestApplicationInformation());
         DependencyService.RegisterSingleton<IVerifyInternetConnection>(new TestInternetConnection());
+        // The app keeps the notification service it first found; a phone test may have left the phone's.
+        typeof(LorsaLio.ApplicationHelpers).GetField("notificationService", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
     }
 
     /// <summary>Shows the page as the window's page of a new application, as a platform would at start.</summary>

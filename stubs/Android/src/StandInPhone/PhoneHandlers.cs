@@ -1,7 +1,7 @@
-// Stands in for MAUI's Android platform layer: the handlers of the application, the window and
-// the pages (so they count as shown; the navigation page's handler finishes each push and pop),
-// the window's creation by the activity, and the alert, action-sheet and prompt dialogs, answered
-// by the user through the text screen.
+// Stands in for MAUI's Android platform layer: the handlers of the application (a quit request
+// finishes the activity), the window and the pages (so they count as shown; the navigation page's
+// handler finishes each push and pop), the window's creation by the activity, and the alert,
+// action-sheet and prompt dialogs, answered by the user through the text screen.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -53,6 +53,11 @@ namespace StandInPhone
                 }
 
                 navigation.NavigationFinished(request.NavigationStack);
+            }
+            else if (command == "Terminate" && VirtualView is IApplication)
+            {
+                // Application.Quit: MAUI's Android application handler finishes the activity.
+                PhoneWindow.Activity?.Finish();
             }
         }
 

@@ -70,6 +70,11 @@ namespace StandInPhone
 
             if (PhoneLauncher.Closed)
             {
+                while (reports.TryDequeue(out string report))
+                {
+                    output.WriteLine(report);
+                }
+
                 output.WriteLine("(the app has closed)");
             }
         }
@@ -225,6 +230,15 @@ namespace StandInPhone
         {
             List<Item> items = Items();
             Item item = Find(items, name, verb);
+            // A touch screen delivers no touch to a disabled view or to one inside a disabled parent.
+            for (Element element = item.Element; element != null; element = element.Parent)
+            {
+                if (element is VisualElement { IsEnabled: false })
+                {
+                    throw new InvalidOperationException(name + " is disabled");
+                }
+            }
+
             switch (item.Element)
             {
                 case IButtonController button when verb == "tap":
