@@ -230,13 +230,11 @@ namespace StandInPhone
         {
             List<Item> items = Items();
             Item item = Find(items, name, verb);
-            // A touch screen delivers no touch to a disabled view or to one inside a disabled parent.
-            for (Element element = item.Element; element != null; element = element.Parent)
+            // A touch screen delivers no touch to a disabled view (MAUI's IsEnabled is also false
+            // inside a disabled parent).
+            if (item.Element is VisualElement { IsEnabled: false })
             {
-                if (element is VisualElement { IsEnabled: false })
-                {
-                    throw new InvalidOperationException(name + " is disabled");
-                }
+                throw new InvalidOperationException(name + " is disabled");
             }
 
             switch (item.Element)
