@@ -100,12 +100,13 @@ public sealed class DeviceRig : IDisposable
         }
     }
 
-    /// <summary>Selects the paired device in the list page as the user does; the page closes once connected.</summary>
+    /// <summary>Selects the paired device in the list page as the user does; the page closes once connected.
+    /// Storing the device is the connect handling's last step, so waiting for it waits for the whole handling.</summary>
     public FlickerFusionViewModel SelectAndConnect()
     {
         FlickerFusionManager.SelectAndConnect();
         FlickerFusionManager.NewlySelectedDevice = FlickerFusionManager.PairedDevices.Single(device => device.BluetoothDevice.Address == Device.Address);
-        Xunit.Assert.True(Until(() => Connected?.IsConnected == true && Navigation.CurrentPage is not Pages.DeviceListPage.DeviceListPage));
+        Xunit.Assert.True(Until(() => Connected?.IsConnected == true && Connected.StoredDeviceId > 0 && Navigation.CurrentPage is not Pages.DeviceListPage.DeviceListPage));
         return Connected;
     }
 

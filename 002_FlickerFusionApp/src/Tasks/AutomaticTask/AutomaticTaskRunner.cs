@@ -117,7 +117,7 @@ namespace FlickerFusionApp.Tasks.AutomaticTask
         }
 
         /// <summary>
-        /// Called on the sub-runner's thread. It unsubscribes so each runner reports only once,
+        /// Called on the main thread. It unsubscribes so each runner reports only once,
         /// then copies the result into the matching slot by task type.
         /// </summary>
         private void CurTaskRunnerTaskCompleted(object sender, EventArgs e)
@@ -140,17 +140,19 @@ namespace FlickerFusionApp.Tasks.AutomaticTask
                 return;
             }
 
-            switch (this.curTaskViewModel.TaskSettings.TaskType)
+            // Cleared before the copy: the copy lets RunTest start the fusion sweep, whose view
+            // model must not be cleared here.
+            var finishedTaskViewModel = this.curTaskViewModel;
+            this.TaskCleanup();
+            switch (finishedTaskViewModel.TaskSettings.TaskType)
             {
                 case TaskTypes.SimpleFlicker:
-                    curViewModel.FlickerTestResult = this.curTaskViewModel.ResultFrequency;
+                    curViewModel.FlickerTestResult = finishedTaskViewModel.ResultFrequency;
                     break;
                 case TaskTypes.SimpleFusion:
-                    curViewModel.FusionTestResult = this.curTaskViewModel.ResultFrequency;
+                    curViewModel.FusionTestResult = finishedTaskViewModel.ResultFrequency;
                     break;
             }
-
-            this.TaskCleanup();
         }
 
         /// <summary>
