@@ -27,8 +27,8 @@ namespace FlickerFusionApp.Devices
         }
 
         /// <summary>
-        /// Any two placeholders are equal regardless of sweep rate, but GetHashCode still uses the
-        /// sweep rate, so placeholders with different rates hash differently.
+        /// Any two placeholders are equal regardless of sweep rate, and a placeholder never equals
+        /// an item that is not one.
         /// </summary>
         public override bool Equals(object obj)
         {
@@ -36,9 +36,9 @@ namespace FlickerFusionApp.Devices
 
             if (incomingItem != null)
             {
-                if (IsListPlaceholder)
+                if (IsListPlaceholder || incomingItem.IsListPlaceholder)
                 {
-                    return incomingItem.IsListPlaceholder;
+                    return IsListPlaceholder == incomingItem.IsListPlaceholder;
                 }
 
                 return this.SweepRate == incomingItem.SweepRate;
@@ -49,7 +49,7 @@ namespace FlickerFusionApp.Devices
 
         public override int GetHashCode()
         {
-            return (int)SweepRate;
+            return IsListPlaceholder ? -1 : (int)SweepRate;
         }
 
         #endregion

@@ -174,12 +174,16 @@ public sealed class TaskTests : IDisposable
         rig.SelectAndConnect();
         rig.Device.SimulatedThresholdHz = 39.6;
         int stored = TaskResultRepository.Instance.GetAll().Count();
+        StoredTaskSettingRepository.Instance.UpdateStoredTaskSettings(new SimpleTaskSettings(TaskTypes.SimpleFlicker, StimulusEnum.Right, 20, SweepRateEnum.One, 60));
         var setup = new TaskSetupViewModel(new SimpleTaskSettings(TaskTypes.SimpleFlicker, StimulusEnum.Left, 80, SweepRateEnum.Half, 40));
         rig.Navigation.PushAsync(ViewFactory.CreatePage(setup)).Wait();
         DeviceRig.Tap(setup.PreviewTaskCommand);
         Assert.True(DeviceRig.Until(() => Top.BindingContext is RunTaskViewModel));
         var run = (RunTaskViewModel)Top.BindingContext;
         Assert.Equal("Simple Flicker Preview", run.TaskTypeStringWithPreview);
+        // The settings handed to the setup page, not the stored ones, are run.
+        var settings = (SimpleTaskSettings)run.TaskViewModel.TaskSettings;
+        Assert.Equal((StimulusEnum.Left, 80, 40d), (settings.Stimulus, settings.Luminance, settings.StartingFrequency));
 
         DeviceRig.Tap(run.RunTaskCommand);
 
@@ -232,6 +236,15 @@ public sealed class TaskTests : IDisposable
         Assert.True(DeviceRig.Until(() => Top.BindingContext is ManageSubjectsViewModel));
         Assert.Single(TaskResultRepository.Instance.GetAllForSubject(subject.Id));
         Assert.Null(BaseTaskDetailRepository.Instance.GetForTask(storedSimple.Id));
+
+        // A detail row that cannot be deleted rolls the whole cascade back.
+        LorsaLio.Data.DataHelpers.Connection.Execute("CREATE TEMP TRIGGER KeepDetail BEFORE DELETE ON AutomaticTaskDetail BEGIN SELECT RAISE(ABORT, 'kept'); END");
+        SubjectRepository.Instance.RemoveById(subject.Id);
+        LorsaLio.Data.DataHelpers.Connection.Execute("DROP TRIGGER KeepDetail");
+        Assert.Contains(SubjectRepository.Instance.GetAll(), row => row.Id == subject.Id);
+        Assert.Single(TaskResultRepository.Instance.GetAllForSubject(subject.Id));
+        Assert.True(DeviceRig.Until(() => Top is Pages.ContactSupportPage));
+        rig.Navigation.PopAsync().Wait();
 
         var baseIds = stored.Select(result => BaseTaskDetailRepository.Instance.GetForTask(result.Id)?.Id).ToList();
         SubjectRepository.Instance.RemoveById(subject.Id);

@@ -33,6 +33,13 @@ namespace FlickerFusionApp.Database.Repositories
             }
             catch (Exception exc)
             {
+                // Inside a transaction the error goes on, so the transaction rolls back and its
+                // caller handles it.
+                if (dbConnection.IsInTransaction)
+                {
+                    throw;
+                }
+
                 if (!ApplicationHelpersLocal.HandleException(exc, true))
                 {
                     throw;

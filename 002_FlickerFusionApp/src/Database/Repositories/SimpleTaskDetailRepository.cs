@@ -57,8 +57,15 @@ namespace FlickerFusionApp.Database.Repositories
             }
             catch (Exception e)
             {
-                // When the handler accepts the exception, deleting stops at the failing row, and
-                // an enclosing transaction sees no error.
+                // Inside a transaction the error goes on, so the transaction rolls back and its
+                // caller handles it.
+                if (dbConnection.IsInTransaction)
+                {
+                    throw;
+                }
+
+                // Otherwise, when the handler accepts the exception, deleting stops at the failing
+                // row.
                 if (ApplicationHelpersLocal.HandleException(e, true))
                 {
                     // Nothing to do here, just carry on. Handled.

@@ -66,8 +66,15 @@ namespace FlickerFusionApp.Database.Repositories
             }
             catch (Exception e)
             {
-                // If the handler accepts the exception, the remaining subjects are skipped, and
-                // the caller or an enclosing transaction sees no error.
+                // Inside a transaction the error goes on, so the transaction rolls back and its
+                // caller handles it.
+                if (dbConnection.IsInTransaction)
+                {
+                    throw;
+                }
+
+                // Otherwise, if the handler accepts the exception, the remaining subjects are
+                // skipped, and the caller sees no error.
                 if (ApplicationHelpersLocal.HandleException(e, true))
                 {
                     // Nothing to do here, just carry on. Handled.

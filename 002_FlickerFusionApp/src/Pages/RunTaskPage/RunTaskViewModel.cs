@@ -124,11 +124,16 @@ namespace FlickerFusionApp.Pages.RunTaskPage
 					return;
 				}
 
-				// Accept clears the running state for every task type, but only a self-control
-				// runner is told to end its test.
-				TaskInProgress = false;
+				// Only a self-control test is ended by Accept; the other task types keep their
+				// running state until their runner ends.
 				var selfControlRunner = taskRunner as SelfControlTaskRunner;
-				selfControlRunner?.EndTest();
+				if (selfControlRunner == null)
+				{
+					return;
+				}
+
+				TaskInProgress = false;
+				selfControlRunner.EndTest();
 			});
 		}
 		

@@ -175,6 +175,7 @@ namespace FlickerFusionApp.Pages.SubjectPage
             // Save returns the stored id; keeping it here turns a first save into an update on
             // later saves and makes the delete button and run request available.
             SubjectId = SubjectRepository.Instance.Save(subject);
+            this.OnPropertyChanged(nameof(ShowDeleteButton));
 
             // NameForDisplay is computed from three fields and raises no change of its own, so it
             // is refreshed once after a successful save.

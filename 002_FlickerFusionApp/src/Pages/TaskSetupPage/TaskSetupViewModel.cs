@@ -54,8 +54,9 @@ namespace FlickerFusionApp.Pages.TaskSetupPage
                 new TaskTypeCustomFrame(Devices.TaskTypes.SelfControl),
             };
 
-            // select the menu selection item task type last ran by the user
-            SelectedTaskTypeFrame = TaskTypeFrameItems.First(item => item.LabelText == Devices.TaskTypesEnumHelper.GetHumanReadableStringForTaskType(taskSettings.TaskType));
+            // select the menu selection item task type last ran by the user; set on the field so the
+            // editor keeps the settings passed in
+            selectedTaskTypeCustomFrame = TaskTypeFrameItems.First(item => item.LabelText == Devices.TaskTypesEnumHelper.GetHumanReadableStringForTaskType(taskSettings.TaskType));
 
 
             AcceptCommand = new Command(
@@ -128,10 +129,13 @@ namespace FlickerFusionApp.Pages.TaskSetupPage
             get => selectedTaskTypeCustomFrame;
             set
             {
-                // Setting a frame, including the constructor's initial selection, reloads stored
-                // settings for that type. Unsaved edits in the current editor are dropped.
-                SetProperty(ref selectedTaskTypeCustomFrame, value);
-
+                // Choosing another frame reloads stored settings for that type. Unsaved edits in the
+                // current editor are dropped. The same frame again (as the two-way binding writes
+                // it back when the page is built) keeps the editor.
+                if (!SetProperty(ref selectedTaskTypeCustomFrame, value))
+                {
+                    return;
+                }
 
                 if (SelectedTaskTypeFrame != null)
                 {

@@ -184,8 +184,8 @@ public class SelfControlTaskRunner : TaskRunnerBase
 
     private void TaskCleanup()
     {
-        // FlashRateReceived stays subscribed; only the button handler is removed.
         Device.StopFlashing(false);
         Device.ButtonPressed -= HandleButtonPress;
+        Device.FlashRateReceived -= HandleFlashRateReceived;
     }
 }

@@ -159,6 +159,9 @@ public partial class CustomSelectorContentView : ContentView
         }
 
         SelectorGrid.ColumnSpacing = 0;
+        // A new list replaces the tiles and columns of the one before.
+        SelectorGrid.Children.Clear();
+        SelectorGrid.ColumnDefinitions.Clear();
 
         // One equal-width star column per entry, so tiles share the row width evenly. A null entry
         // still takes a column and leaves it empty.
@@ -183,6 +186,7 @@ public partial class CustomSelectorContentView : ContentView
                 continue;
             }
 
+            frame.GestureRecognizers.Clear();
             frame.GestureRecognizers.Add(tgr);
             SelectorGrid.Add(frame, i, 0);
         }
