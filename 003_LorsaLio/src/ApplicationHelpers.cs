@@ -64,6 +64,13 @@ namespace LorsaLio
             }
             catch (Exception ex)
             {
+                // A notice the device cannot show is dropped: HandleException would answer it
+                // with another notice.
+                if (ex.GetType().ToString() == "Java.Lang.NoSuchMethodError")
+                {
+                    return;
+                }
+
                 if (!HandleException(ex))
                 {
                     throw;

@@ -202,8 +202,14 @@ namespace LorsaLio.Controls
                 // list is assigned.
                 entText.Text = " ";
                 entText.Text = "";
-                // Later adds or removes in the collection refilter against the current Text.
-                this.Suggestions.CollectionChanged += this.SuggestionsCollectionChanged;
+                // Later adds or removes in the collection refilter against the current Text. The
+                // handler is removed first, so the second pass through SuggestionsChanged leaves
+                // one subscription; a null list has none.
+                if (this.Suggestions != null)
+                {
+                    this.Suggestions.CollectionChanged -= this.SuggestionsCollectionChanged;
+                    this.Suggestions.CollectionChanged += this.SuggestionsCollectionChanged;
+                }
             }
         }
 
@@ -423,11 +429,10 @@ namespace LorsaLio.Controls
 
                     this.SelectedCommand?.Execute(args);
 
-                    // CanExecute is checked against the current text, but Execute receives the
-                    // selection event args.
+                    // The search gets the current text, as on the search button.
                     if (this.ExecuteOnSuggestionClick && this.SearchCommand != null && this.SearchCommand.CanExecute(this.Text))
                     {
-                        this.SearchCommand.Execute(args);
+                        this.SearchCommand.Execute(this.Text);
                     }
 
                     // A CollectionView in single selection mode raises no event when the
@@ -496,6 +501,12 @@ namespace LorsaLio.Controls
 
                 if (control != null)
                 {
+                    // The list that is replaced no longer refilters this view.
+                    if (oldValue is ObservableCollection<IAutoCompleteSearchObject> oldSuggestions)
+                    {
+                        oldSuggestions.CollectionChanged -= control.SuggestionsCollectionChanged;
+                    }
+
                     // Sets the value through the CLR setter so a bound list also gets the entry
                     // reset and the handler. Setting the same value again raises no property
                     // change, so this does not loop.
