@@ -26,10 +26,10 @@ namespace ElroRia
         public DateTime StartTime { get; protected set; }
 
         /// <summary>
-        /// Before SetStart, StartTime is the default DateTime, so elapsed is huge and the step
-        /// reads as finished.
+        /// Before SetStart, StartTime is the default DateTime, so elapsed is huge (held at
+        /// Int32.MaxValue) and the step reads as finished.
         /// </summary>
-        private int TimeElapsed => Convert.ToInt32((DateTime.UtcNow - StartTime).TotalMilliseconds);
+        private int TimeElapsed => Convert.ToInt32(Math.Min((DateTime.UtcNow - StartTime).TotalMilliseconds, Int32.MaxValue));
 
 
 

@@ -490,11 +490,12 @@ namespace ElroRia
         /// <summary>
         /// Runs on a BackgroundWorker thread, so ReceiveMessage and DeviceStatusNotification are
         /// raised there and not on the caller's thread. Handlers that touch UI must marshal the
-        /// call themselves. The loop ends only when Stop clears myPassThroughControl.
+        /// call themselves. The loop ends when Stop clears myPassThroughControl or drops this
+        /// worker, so a worker that Stop and a quick Start replaced does not run on.
         /// </summary>
         private void EventHandlerBackgroundWorkerDoWork(object sender, DoWorkEventArgs e)
         {
-            while (myPassThroughControl)
+            while (myPassThroughControl && sender == myEventHandlerBackgroundWorker)
             {
                 DevComPassthroughObject dcPass = null;
                 myPassthroughMutex.WaitOne();

@@ -271,7 +271,8 @@ namespace ElroRia
         #endregion
         #region Protected Parameters
         /// <summary>
-        /// Held by HandleCommonPackets around each read-side check or change of currentMessage.
+        /// Held by HandleCommonPackets around each read-side check or change of currentMessage, and
+        /// by TryNextWriteAction around the write side.
         /// </summary>
         protected readonly Mutex QueueMutex = new Mutex();
 
@@ -494,9 +495,13 @@ namespace ElroRia
                 // The 16-bit field at [2],[3] is low byte first as well.
                 return new DevComPacketPsoc(source[1], 4, source[2] + ((uint)source[3] << 8), source);
             }
+            else
+            {
+                GenerateErrorInvalidStart(source[0], source);
+                return null;
+            }
 
-            // Reached for an unknown start byte as well as an unknown type. Both are reported with
-            // source[1] as the command id.
+            // Reached for an unknown type, reported with source[1] as the command id.
             GenerateErrorCommandId(source[1], source);
             return null;
         }
@@ -506,59 +511,69 @@ namespace ElroRia
         /// </summary>
         protected internal void TryNextWriteAction()
         {
-            // Only one packet is in flight at a time. A new one is dequeued only after
-            // currentMessage is cleared by a matching ACK, an abort, or being fire-and-forget.
-            if (currentMessage == null)
+            // Held like the reader's acknowledgement handling, so currentMessage does not change
+            // under either side.
+            QueueMutex.WaitOne();
+            try
             {
-                //  no current message; try to get next event
-                if (!MessageQueue.TryDequeue(out currentMessage)) currentMessage = null;
-
-                if (currentMessage != null)
+                // Only one packet is in flight at a time. A new one is dequeued only after
+                // currentMessage is cleared by a matching ACK, an abort, or being fire-and-forget.
+                if (currentMessage == null)
                 {
-                    //  got one
-                    LastWriteTime = DateTime.UtcNow;
+                    //  no current message; try to get next event
+                    if (!MessageQueue.TryDequeue(out currentMessage)) currentMessage = null;
 
-                    WriteBytes(currentMessage);
+                    if (currentMessage != null)
+                    {
+                        //  got one
+                        LastWriteTime = DateTime.UtcNow;
 
-                    //  check whether this must be ACK'd
-                    if (currentMessage is DevComPacketRaw) currentMessage = null;
-                    // Raw and Normal packets expect no reply. Clearing them lets the
-                    // next call dequeue straight away.
-                    if (currentMessage != null && currentMessage.AcknowledgementHandle == DevComManagerCore.AcknowledgementHandling.Normal) currentMessage = null;
+                        WriteBytes(currentMessage);
 
-                    // Blocks the writer thread for up to 500 ms after every first send.
-                    if (SendDelay > 0) Thread.Sleep(SendDelay);
+                        //  check whether this must be ACK'd
+                        if (currentMessage is DevComPacketRaw) currentMessage = null;
+                        // Raw and Normal packets expect no reply. Clearing them lets the
+                        // next call dequeue straight away.
+                        if (currentMessage != null && currentMessage.AcknowledgementHandle == DevComManagerCore.AcknowledgementHandling.Normal) currentMessage = null;
+
+                        // Blocks the writer thread for up to 500 ms after every first send.
+                        if (SendDelay > 0) Thread.Sleep(SendDelay);
+                    }
+                    return;
                 }
-                return;
-            }
 
-            // this device has an outstanding packet which requires a response of some sorts
+                // this device has an outstanding packet which requires a response of some sorts
 
-            if (currentMessage.NeedsAbortNow())
-            {
-                // The packet is dropped without notification, and the next queued packet goes out
-                // on the following call.
-                currentMessage = null;
-                return;
-            }
-            // Set by a negative acknowledgement. The packet is resent at once and its retry count
-            // restarts from zero.
-            if (currentMessage.NeedsImmediateSend())
-            {
-                currentMessage.RetryCounter = 0;
-                LastWriteTime = DateTime.UtcNow;
-                WriteBytes(currentMessage);
-                return;
-            }
+                if (currentMessage.NeedsAbortNow())
+                {
+                    // The packet is dropped without notification, and the next queued packet goes out
+                    // on the following call.
+                    currentMessage = null;
+                    return;
+                }
+                // Set by a negative acknowledgement. The packet is resent at once and its retry count
+                // restarts from zero.
+                if (currentMessage.NeedsImmediateSend())
+                {
+                    currentMessage.RetryCounter = 0;
+                    LastWriteTime = DateTime.UtcNow;
+                    WriteBytes(currentMessage);
+                    return;
+                }
 
-            // Each call that reaches here advances the retry counter, so the rate of calls sets
-            // the retry timing.
-            currentMessage.RetryIncrement();
-            if (currentMessage.NeedsRetryNow())
+                // Each call that reaches here advances the retry counter, so the rate of calls sets
+                // the retry timing.
+                currentMessage.RetryIncrement();
+                if (currentMessage.NeedsRetryNow())
+                {
+                    //  send again
+                    LastWriteTime = DateTime.UtcNow;
+                    WriteBytes(currentMessage);
+                }
+            }
+            finally
             {
-                //  send again
-                LastWriteTime = DateTime.UtcNow;
-                WriteBytes(currentMessage);
+                QueueMutex.ReleaseMutex();
             }
         }
 

@@ -19,11 +19,13 @@ namespace ElroRia
         public int GetSequence()
         {
             var gotLock = false;
+            int sequence;
             try
             {
                 mySpin.Enter(ref gotLock);
 
-                previousValue = currentValue;
+                // Taken inside the lock; previousValue may change once it is released.
+                sequence = previousValue = currentValue;
                 currentValue++;
                 if (currentValue > maxAllowed) currentValue = 0;
             }
@@ -31,7 +33,7 @@ namespace ElroRia
             {
                 if (gotLock) mySpin.Exit();
             }
-            return previousValue;
+            return sequence;
         }
 
         public int GetPrevious()

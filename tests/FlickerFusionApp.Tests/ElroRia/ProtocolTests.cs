@@ -197,5 +197,12 @@ namespace FlickerFusionApp.Tests
         {
             Assert.Equal("1.24.3.15", new VersionInformation("1.24.3.15").ToString());
         }
+
+        [Fact]
+        public void WaitStepNotStartedReadsAsFinished()
+        {
+            var wait = new DevComBootOperationWait("1", 2000);
+            Assert.Equal((true, 100), (wait.IsElapsed, wait.GetPercentDone()));
+        }
     }
 }
