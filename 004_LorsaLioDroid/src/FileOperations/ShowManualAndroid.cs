@@ -115,7 +115,7 @@ namespace LorsaLio.Droid.FileOperations
             }
 
             // The asset name must match the manual file name exactly.
-            Stream assetStream = Application.Context.Assets.Open(manualName);
+            using (Stream assetStream = Application.Context.Assets.Open(manualName))
             using (Java.IO.FileOutputStream outputStream = new Java.IO.FileOutputStream(file))
             {
                 byte[] buffer = new byte[8192];

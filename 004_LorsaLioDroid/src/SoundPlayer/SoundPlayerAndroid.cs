@@ -14,6 +14,7 @@ namespace LorsaLio.Droid.SoundPlayer
     public class SoundPlayerAndroid
     {
         private IAudioPlayer? audioPlayer;
+        private IDispatcherTimer? stopTimer;
 
         public SoundPlayerAndroid(string soundFileName)
         {
@@ -56,8 +57,10 @@ namespace LorsaLio.Droid.SoundPlayer
                 this.audioPlayer.Play();
 
                 // A one-shot timer stops playback after the duration. The tick handler stops the
-                // timer itself, so it fires only once.
+                // timer itself, so it fires only once; a new play stops the previous play's timer.
+                this.stopTimer?.Stop();
                 var timer = Microsoft.Maui.Controls.Application.Current.Dispatcher.CreateTimer();
+                this.stopTimer = timer;
                 timer.Interval = TimeSpan.FromMilliseconds(duration);
                 timer.Tick += (s, e) =>
                 {

@@ -78,10 +78,10 @@ namespace LorsaLio.Droid.SoundPlayer
             try
             {
                 // If no voice matches selectedVoice, the current voice is kept but the name is
-                // still cached, so the same name is not searched again.
+                // still cached, so the same name is not searched again. It is cached only once
+                // the voice list could be read, so a call made while the engine starts tries again.
                 if (this.voiceComparison != selectedVoice)
                 {
-                    this.voiceComparison = selectedVoice;
                     foreach (Voice thisVoice in this.speaker.Voices)
                     {
                         if (thisVoice.Name == selectedVoice)
@@ -89,6 +89,7 @@ namespace LorsaLio.Droid.SoundPlayer
                             this.speaker.SetVoice(thisVoice);
                         }
                     }
+                    this.voiceComparison = selectedVoice;
                 }
 
                 if (this.pitchComparison != pitchValue)
