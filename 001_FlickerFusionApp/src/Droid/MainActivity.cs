@@ -153,7 +153,8 @@ namespace FlickerFusionApp.Droid
             CrossCurrentActivity.Current.Init(this, bundle);
             Microsoft.Maui.ApplicationModel.Platform.Init(this, bundle);
             var adapter = global::Android.Bluetooth.BluetoothAdapter.DefaultAdapter;
-            if (!adapter.IsEnabled)
+            // A phone without Bluetooth has no default adapter.
+            if (adapter != null && !adapter.IsEnabled)
             {
                 // From API 31 the enable request needs a runtime Bluetooth permission, so the user
                 // is told to use settings, and the app closes after OK.
