@@ -34,7 +34,7 @@ namespace FlickerFusionApp.Database
                 else
                 {
                     // Find out which version we are currently showing.
-                    var currentDatabaseVersionString = DatabaseVersionRepository.Instance.RetrievVersion().Version;
+                    var currentDatabaseVersion = DatabaseVersionRepository.Instance.RetrievVersion().Version;
                 }
             }
             catch (Exception e)

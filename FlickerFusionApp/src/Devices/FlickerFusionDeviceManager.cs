@@ -100,8 +100,8 @@ namespace FlickerFusionApp.Devices
                 // page is opened.
                 DeviceSelected -= FlickerFusionDeviceManagerDeviceSelected;
                 DeviceSelected += FlickerFusionDeviceManagerDeviceSelected;
-                var devicePage = this.CreatePageProperties();
-                await Microsoft.Maui.Controls.Application.Current.MainPage.Navigation.PushAsync(devicePage.CreatePage(this));
+                var devicePageProperties = this.CreatePageProperties();
+                await Microsoft.Maui.Controls.Application.Current.MainPage.Navigation.PushAsync(devicePageProperties.CreatePage(this));
             }
             catch (Exception e)
             {

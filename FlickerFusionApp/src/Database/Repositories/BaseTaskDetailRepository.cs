@@ -63,13 +63,13 @@ namespace FlickerFusionApp.Database.Repositories
                         case TaskTypes.SimpleFlicker:
                         case TaskTypes.SimpleFusion:
                             {
-                                TableQuery<SimpleTaskDetail> dChildren = dbConnection.Table<SimpleTaskDetail>()
+                                TableQuery<SimpleTaskDetail> stdChildren = dbConnection.Table<SimpleTaskDetail>()
                                     .Where(std => std.BaseTaskDetailId == baseTaskDetail.Id);
                                 // The query is deferred: Any() runs it once, and the child
                                 // repository runs it again while deleting.
-                                if (dChildren.Any())
+                                if (stdChildren.Any())
                                 {
-                                    SimpleTaskDetailRepository.Instance.RemoveCascade(dbConnection, dChildren);
+                                    SimpleTaskDetailRepository.Instance.RemoveCascade(dbConnection, stdChildren);
                                 }
 
                                 break;

@@ -49,10 +49,10 @@ namespace FlickerFusionApp.Database.Repositories
             try
             {
                 // For each one, we don't need to check for children
-                foreach (SelfControlTaskDetail at in selfControlTaskDetails)
+                foreach (SelfControlTaskDetail sct in selfControlTaskDetails)
                 {
                     // Delete the item
-                    dbConnection.Delete(at);
+                    dbConnection.Delete(sct);
                 }
             }
             catch (Exception e)

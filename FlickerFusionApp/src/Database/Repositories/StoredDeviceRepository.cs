@@ -79,20 +79,20 @@ namespace FlickerFusionApp.Database.Repositories
             // Any exception is swallowed and reported the same way as an empty table: null.
             try
             {
-                List<StoredDevice> storedHammers = null;
+                List<StoredDevice> storedDevices = null;
                 lock (DataHelpers.DatabaseLock)
                 {
                     DataHelpers.Connection.RunInTransaction(() =>
                         {
                             // Newest Modified comes first, so index 0 is the most recently used
                             // device. Rows with equal Modified come back in no defined order.
-                            storedHammers = DataHelpers.Connection.Table<StoredDevice>().OrderByDescending(item => item.Modified).ToList();
+                            storedDevices = DataHelpers.Connection.Table<StoredDevice>().OrderByDescending(item => item.Modified).ToList();
                         });
                 }
 
-                if (storedHammers != null && storedHammers.Any())
+                if (storedDevices != null && storedDevices.Any())
                 {
-                    return storedHammers[0];
+                    return storedDevices[0];
                 }
             }
             catch

@@ -82,8 +82,8 @@ namespace FlickerFusionApp.Pages.SubjectResultsPage
                 // Setting this to null only clears the selection and opens no page.
                 if (SelectedTaskResult != null)
                 {
-                    var TaskResultsViewModel = new TaskResultViewModel(Subject, SelectedTaskResult);
-                    Navigation.Push(ViewFactory.CreatePage(TaskResultsViewModel));
+                    var taskResultViewModel = new TaskResultViewModel(Subject, SelectedTaskResult);
+                    Navigation.Push(ViewFactory.CreatePage(taskResultViewModel));
                 }
             }
         }
@@ -95,18 +95,18 @@ namespace FlickerFusionApp.Pages.SubjectResultsPage
             TaskResultsForSubject.Clear();
             if (Subject.SubjectId.HasValue)
             {
-                var val = TaskResultRepository.Instance.GetAllForSubject(Subject.SubjectId.Value);
+                var taskResults = TaskResultRepository.Instance.GetAllForSubject(Subject.SubjectId.Value);
                 // Replaces the collection rather than filling it, so bindings pick up the new
                 // instance through SetProperty.
-                TaskResultsForSubject = new ObservableCollection<TaskResult>(val);
+                TaskResultsForSubject = new ObservableCollection<TaskResult>(taskResults);
             }
         }
 
         public async Task ShowTaskViewModel()
         {
-            var TaskViewModel = new RunTaskViewModel(Subject);
-            TaskViewModel.ResultPageReadyToDisplay += ResultPageReadyToDisplay;
-            await Navigation.Push(ViewFactory.CreatePage(TaskViewModel));
+            var runTaskViewModel = new RunTaskViewModel(Subject);
+            runTaskViewModel.ResultPageReadyToDisplay += ResultPageReadyToDisplay;
+            await Navigation.Push(ViewFactory.CreatePage(runTaskViewModel));
         }
 
         private void SubjectSaved(object? sender, EventArgs e)

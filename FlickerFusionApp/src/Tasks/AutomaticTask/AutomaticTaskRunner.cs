@@ -46,8 +46,8 @@ namespace FlickerFusionApp.Tasks.AutomaticTask
             curViewModel.FusionTestResult = null;
             curViewModel.ResultFrequency = null;
 
-            var curStottaskSettings = new SimpleTaskSettings(TaskTypes.SimpleFlicker, taskSettings.Stimulus, taskSettings.Luminance, taskSettings.SweepRate, taskSettings.FusionStartingFrequency);
-            this.curTaskViewModel = new SimpleTaskViewModel(curStottaskSettings);
+            var flickerTaskSettings = new SimpleTaskSettings(TaskTypes.SimpleFlicker, taskSettings.Stimulus, taskSettings.Luminance, taskSettings.SweepRate, taskSettings.FusionStartingFrequency);
+            this.curTaskViewModel = new SimpleTaskViewModel(flickerTaskSettings);
             var curTaskRunner = CreateTaskRunnerForTaskViewModel(this.curTaskViewModel);
             // The handler copies the sub-task result into FlickerTestResult, and that is what ends
             // the wait loop below.
