@@ -23,13 +23,12 @@ public class StartingFrequencyItem : PickerItemBase
     {
         get
         {
-            var itemList = new ObservableCollection<StartingFrequencyItem>
+            return new ObservableCollection<StartingFrequencyItem>
             {
                 new StartingFrequencyItem(false, 1, "1 Hz"),
                 new StartingFrequencyItem(false, 10, "10 Hz"),
                 new StartingFrequencyItem(false, 20, "20 Hz")
             };
-            return itemList;
         }
     }
         
@@ -37,7 +36,7 @@ public class StartingFrequencyItem : PickerItemBase
     {
         get
         {
-            var itemList = new ObservableCollection<StartingFrequencyItem>
+            return new ObservableCollection<StartingFrequencyItem>
             {
                 new StartingFrequencyItem(false, 40, "40 Hz"),
                 new StartingFrequencyItem(false, 50, "50 Hz"),
@@ -47,7 +46,6 @@ public class StartingFrequencyItem : PickerItemBase
                 new StartingFrequencyItem(false, 90, "90 Hz"),
                 new StartingFrequencyItem(false, 100, "100 Hz"),
             };
-            return itemList;
         }
     }
         

@@ -95,8 +95,7 @@ namespace FlickerFusionApp.Database.Repositories
         {
             lock (DataHelpers.DatabaseLock)
             {
-                LastAppState lastAppState = GetById(AppStateRowId);
-                return lastAppState;
+                return GetById(AppStateRowId);
             }
         }
 

@@ -34,7 +34,7 @@ namespace FlickerFusionApp.Pages.ManualControlPage
             {
                 // Start and stop share this key, so a stop pressed within 1000 ms of a start (or
                 // the reverse) is ignored as a repeat press.
-                if (ApplicationHelpers.CheckForMultiplePresses($"{nameof(ManualControlPage)}", 1000))
+                if (ApplicationHelpers.CheckForMultiplePresses(nameof(ManualControlPage), 1000))
                 {
                     return;
                 }
@@ -44,7 +44,7 @@ namespace FlickerFusionApp.Pages.ManualControlPage
 
             this.StopFlashingCommand = new Command((exec) =>
             {
-                if (ApplicationHelpers.CheckForMultiplePresses($"{nameof(ManualControlPage)}", 1000))
+                if (ApplicationHelpers.CheckForMultiplePresses(nameof(ManualControlPage), 1000))
                 {
                     return;
                 }

@@ -139,15 +139,13 @@ namespace FlickerFusionApp.Pages.SubjectPage
         /// </summary>
         public static SubjectViewModel CreateClone(SubjectViewModel svm)
         {
-            var clone = new SubjectViewModel()
+            return new SubjectViewModel()
             {
                 SubjectId = svm.SubjectId,
                 LastName = svm.LastName,
                 FirstName = svm.FirstName,
                 Identifier = svm.Identifier
             };
-
-            return clone;
         }
 
         private bool SaveSubjectToDatabase()

@@ -19,7 +19,7 @@ public partial class TaskResultPage :NoNavigationContentPageHandleBackPress
 		base.OnAppearing();
 
 		//for the time being, merely assume that the results have not been saved, and those changes have not been undone
-		if ((BindingContext as TaskResultViewModel) is TaskResultViewModel vm)
+		if (BindingContext is TaskResultViewModel vm)
 		{
 			// Runs on every appearance, so coming back to this page flags the result unsaved
 			// again, even after a save.

@@ -188,8 +188,7 @@ namespace FlickerFusionApp.Pages.TaskSetupPage
             // is built, even when the editor is unchanged.
             if (TaskSpecificViewModel != null)
             {
-                var contentView = ViewFactory.CreateContentView(TaskSpecificViewModel, null);
-                TaskSpecificContentView = contentView;
+                TaskSpecificContentView = ViewFactory.CreateContentView(TaskSpecificViewModel, null);
             }
         }
     }

@@ -64,8 +64,7 @@ public class TopBarViewModel : BaseViewModel
         {
             // Below a 700-unit screen height the button is fixed at 21; at 700 and above it is 3%
             // of height, e.g. 800 gives 24, so the size never drops under 21.
-            double height = screenSizeHelper.Height < 700 ? 21 : .03 * screenSizeHelper.Height;
-            return height;
+            return screenSizeHelper.Height < 700 ? 21 : .03 * screenSizeHelper.Height;
         }
     }
 
