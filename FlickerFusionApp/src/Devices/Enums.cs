@@ -17,7 +17,7 @@ public enum ButtonPressEnum
 
 /// <summary>
 /// Message ids of the flicker fusion device (one byte at frame index 4). The device firmware
-/// (and its stand-in) use the same values.
+/// uses the same values.
 /// </summary>
 public enum DevComPassMessages
 {
