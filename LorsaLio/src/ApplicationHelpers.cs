@@ -89,14 +89,14 @@ namespace LorsaLio
         /// </summary>
         public static bool CheckForMultiplePresses(string buttonId = "default", int delayms = 1000)
         {
-            bool retBool = buttonId == lastButtonPressId && DateTime.Now - lastButtonPressTime < TimeSpan.FromMilliseconds(delayms);
-            if (!retBool)
+            bool isRepeatedPress = buttonId == lastButtonPressId && DateTime.Now - lastButtonPressTime < TimeSpan.FromMilliseconds(delayms);
+            if (!isRepeatedPress)
             {
                 lastButtonPressTime = DateTime.Now;
                 lastButtonPressId = buttonId;
             }
 
-            return retBool;
+            return isRepeatedPress;
         }
 
         public static void PlaySound(SoundType soundType, bool androidOnMainThread = true, int volume = 100, int? duration = null)

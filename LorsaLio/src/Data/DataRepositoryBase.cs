@@ -178,8 +178,7 @@ namespace LorsaLio.Data
     /// </summary>
     protected long AddCheckSum(long inputValue)
     {      
-      int sum = CalculateCheckSum(inputValue);
-      return (10 * inputValue) + sum;
+      return (10 * inputValue) + CalculateCheckSum(inputValue);
     }
 
     /// <summary>
@@ -204,12 +203,12 @@ namespace LorsaLio.Data
       // Digits are read from the right, so the rightmost digit is doubled first. This fits a
       // number that does not yet carry its check digit. A negative input would include '-' as a
       // digit.
-      var intList = inputValue.ToString().ToCharArray().Reverse().ToList();
+      var digits = inputValue.ToString().ToCharArray().Reverse().ToList();
       int sum = 0;
 
-      for (int index = 0; index < intList.Count; index++)
+      for (int index = 0; index < digits.Count; index++)
       {
-        int next = intList[index] - '0';
+        int next = digits[index] - '0';
         if (index % 2 == 0)
         {
           int doubled = next * 2;
