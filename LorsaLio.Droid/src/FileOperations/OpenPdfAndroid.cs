@@ -21,7 +21,7 @@ namespace LorsaLio.Droid.FileOperations
             try
             {
                 var context = Android.App.Application.Context;
-                global::Android.Net.Uri apkURI = FileProvider.GetUriForFile(
+                global::Android.Net.Uri pdfUri = FileProvider.GetUriForFile(
                     context,
                     context.ApplicationContext.PackageName + "." + ApplicationSpecific.FileProviderSuffix,
                     new Java.IO.File(fullPath));
@@ -30,7 +30,7 @@ namespace LorsaLio.Droid.FileOperations
                 // NewTask is needed because the intent is built from the application context.
                 // NoHistory keeps the viewer out of the back stack.
                 intent.SetFlags(ActivityFlags.NoHistory | ActivityFlags.NewTask);
-                intent.SetDataAndType(apkURI, "application/pdf");
+                intent.SetDataAndType(pdfUri, "application/pdf");
                 intent.AddFlags(ActivityFlags.GrantReadUriPermission);
 
                 Intent chosenIntent;

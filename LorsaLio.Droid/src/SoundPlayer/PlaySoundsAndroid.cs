@@ -88,8 +88,8 @@ namespace LorsaLio.Droid.SoundPlayer
         public void PlayInputClick()
         {
             // Use stock button click sound.
-            var ok = CrossCurrentActivity.Current.Activity.FindViewById(global::Android.Resource.Id.Content);
-            ok.PlaySoundEffect(SoundEffects.Click);
+            var contentView = CrossCurrentActivity.Current.Activity.FindViewById(global::Android.Resource.Id.Content);
+            contentView.PlaySoundEffect(SoundEffects.Click);
         }
     }
 }
