@@ -23,15 +23,13 @@ namespace LorsaLio.Droid.FileOperations
         public List<string> GetDirectoryListing(StorageLocation location)
         {
             // Lists files only, not subdirectories. Throws if the directory does not exist.
-            List<string> foundFiles = Directory.GetFiles(
+            return Directory.GetFiles(
                 FileOperationsAndroid.GetAndCreateFilePath(location)).ToList();
-            return foundFiles;
         }
 
         public List<string> GetDirectoryListing(string locationFullPath)
         {
-            List<string> foundFiles = Directory.GetFiles(locationFullPath).ToList();
-            return foundFiles;
+            return Directory.GetFiles(locationFullPath).ToList();
         }
         #endregion
 

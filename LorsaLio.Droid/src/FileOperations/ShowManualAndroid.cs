@@ -83,8 +83,7 @@ namespace LorsaLio.Droid.FileOperations
         /// </summary>
         protected void DeleteOldManualIfPresent(List<string> customOldManualNames = null)
         {
-            List<string> currentOldManuals = ApplicationSpecific.OldManualNames;
-            this.DeleteManualsInList(currentOldManuals);
+            this.DeleteManualsInList(ApplicationSpecific.OldManualNames);
             this.DeleteManualsInList(customOldManualNames);
         }
 
