@@ -341,11 +341,11 @@ namespace ElroRia
             uint recvdChecksum, actualChecksum;
 
             // prelim check; start and stop bytes must exist
-            if (source[0] == 2)
+            if (source[0] == DevComPacket.DefinePacketStart)
             {
                 // A truncated or overrun frame leaves something other than 3 at the end, so it is
                 // reported as a length error.
-                if (source[source.Length - 1] != 3)
+                if (source[source.Length - 1] != DevComPacket.DefinePacketEnd)
                 {
                     GenerateErrorLength(source);
                     return null;
@@ -355,10 +355,10 @@ namespace ElroRia
                 // reported below as a command-id error.
                 switch (source[1])
                 {
-                    case 1:
-                    case 2:
-                    case 17:
-                    case 18:
+                    case DevComPacket.DefineCommandNormalMessage:
+                    case DevComPacket.DefineCommandFatMessage:
+                    case DevComPacket.DefineCommandNormalWithResponseMessage:
+                    case DevComPacket.DefineCommandFatWithResponseMessage:
                         // message received, validate checksum only
                         recvdChecksum = ((uint)(source[source.Length - 3]) << 8) + source[source.Length - 2];
                         // The received checksum is the two bytes before the end byte, high byte
@@ -378,16 +378,16 @@ namespace ElroRia
                         // that require acknowledgement.
                         switch (source[1])
                         {
-                            case 1:
+                            case DevComPacket.DefineCommandNormalMessage:
                                 presult = new DevComPacketMessage(source[2], source[4], 5, source[3], source, DevComManagerCore.AcknowledgementHandling.Normal);
                                 break;
-                            case 17:
+                            case DevComPacket.DefineCommandNormalWithResponseMessage:
                                 presult = new DevComPacketMessage(source[2], source[4], 5, source[3], source, DevComManagerCore.AcknowledgementHandling.RequireAcknowledgement);
                                 break;
-                            case 2:
+                            case DevComPacket.DefineCommandFatMessage:
                                 presult = new DevComPacketMessage(source[2], source[5], 6, ((uint)source[3] << 8) + source[4], source, DevComManagerCore.AcknowledgementHandling.Normal);
                                 break;
-                            case 18:
+                            case DevComPacket.DefineCommandFatWithResponseMessage:
                                 presult = new DevComPacketMessage(source[2], source[5], 6, ((uint)source[3] << 8) + source[4], source, DevComManagerCore.AcknowledgementHandling.RequireAcknowledgement);
                                 break;
                             default:
@@ -407,23 +407,23 @@ namespace ElroRia
                         else myPreviousIdentifier = myCalc;
 
                         // send acknowledgement for messages as appropriate
-                        if (source[1] == 17 || source[1] == 18)
+                        if (source[1] == DevComPacket.DefineCommandNormalWithResponseMessage || source[1] == DevComPacket.DefineCommandFatWithResponseMessage)
                         {
                             // The acknowledgement is sent even for a duplicate, which returns
                             // null. A device that resends after a lost ACK still gets its answer.
                             GeneratePositiveAck(source[2]);
                         }
                         return presult;
-                    case 15:
+                    case DevComPacket.DefineCommandNegativeAcknowledgement:
                         // Negative acknowledgements carry no checksum. Byte [2] is cast straight
                         // to the reason enum, so an unknown value passes through as an undefined
                         // member.
                         return new DevComPacketAcknowledgeNegative((DevComPacket.AcknowledgementNegativeMessages)source[2]);
-                    case 224:
+                    case DevComPacket.DefineCommandPositiveAcknowledgement:
                         // The sequence echoed at [2] is matched against the packet in flight in
                         // HandleCommonPackets.
                         return new DevComPacketAcknowledgePositive(source[2], (DevComPacket.AcknowledgementPositiveMessages)source[3]);
-                    case 66:
+                    case DevComPacket.DefineCommandIdentification:
                         // identification string received
                         recvdChecksum = ((uint)(source[source.Length - 3]) << 8) + source[source.Length - 2];
                         actualChecksum = DevComPacket.CalculateChecksum(source, 2, source.Length - 3);    // start after the start-of-packet, stop one early
@@ -434,7 +434,7 @@ namespace ElroRia
                             return null;
                         }
                         return new DevComPacketIdentification(source[2], 4, source[3], source);
-                    case 176:
+                    case DevComPacket.DefineCommandBootloaderMessage:
                         // boot loader message with acknowledgement received, validate checksum only
 
                         recvdChecksum = ((uint)(source[source.Length - 3]) << 8) + source[source.Length - 2];
@@ -446,7 +446,7 @@ namespace ElroRia
                             return null;
                         }
                         return new DevComPacketBoot(source[2], source[4], 5, source[3], source);
-                    case 173:
+                    case DevComPacket.DefineCommandStreamMessage2Byte:
                         // checksum byte only
                         recvdChecksum = source[source.Length - 2];
                         // Type 173 carries one checksum byte at Length-2 and compares only the low
@@ -460,7 +460,7 @@ namespace ElroRia
                         }
 
                         return new DevComPacketStream(2, source);
-                    case 174:
+                    case DevComPacket.DefineCommandStreamMessageNthByte:
                         // checksum byte only
                         recvdChecksum = source[source.Length - 2];
                         // Starts one byte later than type 173, leaving out source[2], which is
@@ -474,12 +474,12 @@ namespace ElroRia
 
                         return new DevComPacketStreamNth(3, source[2], source);
                     // Error frames are accepted without a checksum check.
-                    case 229:
+                    case DevComPacket.DefineCommandError:
                         // error message received
                         return new DevComPacketError(source[2], source[4], 5, source[3], source);
                 }
             }
-            else if (source[0] == 1)
+            else if (source[0] == DevComPacket.DefinePacketPsocStart)
             {
                 // Start byte 1 frames store the checksum low byte first (0x34 0x12 reads as
                 // 0x1234). CalculateChecksumPsoc starts at index 0, so the start byte is included.
