@@ -94,7 +94,7 @@ namespace ElroRia
             for (int i = startPos; i < endPos; i++)
             {
                 // Sum kept to 16 bits, wrapping on overflow.
-                result = (uint)((source[i] + result) & 0xFFFF);
+                result = (source[i] + result) & 0xFFFF;
             }
 
             return result;
@@ -119,7 +119,7 @@ namespace ElroRia
             }
 
             // E.g. bytes summing to 0x0102 give 0xFEFE.
-            return (uint)((1 + ~result) & 0xFFFF);
+            return (1 + ~result) & 0xFFFF;
         }
 
 
